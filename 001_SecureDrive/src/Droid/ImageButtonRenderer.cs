@@ -1,0 +1,22 @@
+using SecureDrive.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace SecureDrive.Droid
+{
+    /// <summary>
+    /// Reads Control as an ImageButton only on the first element; nothing else is changed.
+    /// </summary>
+    public class ImageButtonRenderer : ViewRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<View> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.OldElement == null)
+            {
+                var menuBtn = (Android.Widget.ImageButton)Control;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using SecureDrive.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace SecureDrive.Droid
+{
+	/// <summary>
+	/// Renders the rename Entry so it selects the name without its extension.
+	/// </summary>
+	public class RenameEntryRenderer : EntryRenderer
+	{
+
+
+		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Entry> e)
+		{
+			base.OnElementChanged(e);
+
+			// Set only the first time, so a renderer reused for another element keeps its
+			// settings.
+			if (e.OldElement == null)
+			{
+				var control = (global::Android.Widget.EditText)Control;
+
+				// This line will cause all the text to be selected whenever the user focuses on the inputbox
+				control.SetSelectAllOnFocus(true);
+
+                // Fargli selezionare tutto il nome prima del estensione
+                if (control.Text.IndexOf(".") > 0)
+                {
+                    control.SetSelection(0, control.Text.LastIndexOf("."));
+                }
+			}
+		}
+	}
+}

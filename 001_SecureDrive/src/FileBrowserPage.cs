@@ -1,0 +1,12 @@
+namespace SecureDrive
+{
+	using Xamarin.Forms;
+    using SecureDrive.Model.Enum;
+
+    public class FileBrowserPage : ContentPage
+    {
+        public FileBrowserPage()
+        {
+        }
+    }   
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace SecureDrive
+{
+	public class RenameEntry : Entry
+	{
+		public RenameEntry ()
+		{
+		}
+	}
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Net;
+using Xamarin.Forms;
+using SecureDrive.BL.Exceptions;
+using SecureDrive.BL.Interfaces;
+using SecureDrive.BL.Manager;
+using System.Threading.Tasks;
+using static SecureDrive.App;
+
+namespace SecureDrive
+{
+	/// <summary>
+	/// This page is used twice: the first pass stores the typed passphrase in App.Passphrase, and
+	/// the second, with showRetypePIN set to true, has to match it before encryption is set up.
+	/// </summary>
+	public class SetPassphrase : ContentPage
+	{
+		private Entry passphrase;
+		private Button confirm;
+		private bool retype;
+		/// <summary>
+		/// Ignores taps while an earlier one is still running, so encryption setup never starts
+		/// twice at once.
+		/// </summary>
+		private bool imBusy;
+
+		public SetPassphrase(bool showRetypePIN)
+		{
+			App.CurrentPage = CurrentPageEnum.Passphrase;
+			this.retype = showRetypePIN;
+
+			Padding = new Thickness(20);
+			BackgroundColor = Color.FromHex("E7E7E7");
+
+			Title = "SecureVault";
+
+			StackLayout mainStackLayout = new StackLayout
+			{
+				Orientation = StackOrientation.Vertical,
+				VerticalOptions = LayoutOptions.Start,
+				Spacing = 20
+			};
+
+			Label l1 = new Label
+			{
+				Font = Font.SystemFontOfSize(NamedSize.Large, FontAttributes.Bold),
+				Text = "Imposta il codice di cifratura",
+				XAlign = TextAlignment.Center,
+			};
+
+			RelativeLayout passphraseRelativeLayout = new RelativeLayout();
+
+			Label l2 = new Label
+			{
+				Text = "Il codice di cifratura ti verrà richiesto ogni volta che accederai alla cartella " + FolderSecure
+			};
+
+			Label l3 = new Label
+			{
+				Text = showRetypePIN ? "Ripeti" : "Inserisci"
+			};
+
+			passphraseRelativeLayout.Children.Add(l2,
+				Constraint.Constant(0),
+				Constraint.Constant(10));
+
+			passphraseRelativeLayout.Children.Add(l3,
+				Constraint.RelativeToView(l2, (parent, view) =>
+			   {
+				   return 0;
+			   }),
+				Constraint.RelativeToView(l2, (parent, view) =>
+			 {
+				 // Puts the prompt 20 units below the description, and the entry goes 20 below the
+				 // prompt in the same way.
+				 return view.Y + view.Height + 20;
+			 }));
+
+			this.passphrase = new Entry { WidthRequest = 280, IsPassword = true };
+			StackLayout passphraseEntryStackLayout = new StackLayout
+			{
+				Orientation = StackOrientation.Horizontal,
+				VerticalOptions = LayoutOptions.CenterAndExpand
+			};
+			passphraseEntryStackLayout.Children.Add(this.passphrase);
+			passphraseRelativeLayout.Children.Add(passphraseEntryStackLayout,
+				Constraint.RelativeToView(l3, (parent, view) =>
+			  {
+				  return 0;
+			  }),
+				Constraint.RelativeToView(l3, (parent, view) =>
+			{
+				return view.Y + view.Height + 20;
+			}));
+
+			this.confirm = new Button
+			{
+				Text = " CONFERMA ",
+				TextColor = Color.White,
+				BackgroundColor = Color.FromHex("0059A1"),
+				BorderRadius = 0,
+				VerticalOptions = LayoutOptions.Center
+			};
+			confirm.Clicked += confirm_Clicked;
+
+			mainStackLayout.Children.Add(l1);
+			mainStackLayout.Children.Add(passphraseRelativeLayout);
+			mainStackLayout.Children.Add(confirm);
+
+			Content = mainStackLayout;
+		}
+
+		async private void confirm_Clicked(object sender, EventArgs e)
+		{
+			if (this.imBusy)
+			{
+				return;
+			}
+
+			this.imBusy = true;
+
+			// The length check on Text assumes the entry never returns null.
+			if (this.passphrase.Text.Length > 0)
+			{
+				if (this.retype)
+				{
+					if (this.passphrase.Text == App.Passphrase)
+					{
+						//Setup eMK and eSK
+						IBLResult<SecureDrive.Model.Encryption.EncryptionSystemResult> result = null;
+
+						await Task.Run(()=>
+						{
+							try
+							{
+								// Runs off the UI thread; a false result is turned into an
+								// exception so both failures reach the same alert.
+								result = BLManager.Instance.EncryptionSetup(App.Username, this.passphrase.Text);
+
+								if (result.Result == true)
+								{
+									App.CurrentPage = CurrentPageEnum.FilePage;
+								}
+								else
+								{
+									throw new Exception("EncryptionSetup result == false");
+								}
+							}
+							catch (Exception ex)
+							{
+								string message = string.Empty;
+
+								// The alert has to be shown on the main thread because this code
+								// runs on a worker thread.
+								Device.BeginInvokeOnMainThread(()=>
+								{
+									if (App.IsDebugMode)
+									{
+										message = "Errore: " + ex.Message;
+									}
+									else
+									{
+										message = "Si è verificato un errore durante Encryption";
+									}
+
+									DisplayAlert("Passphrase", message, "OK");
+								});
+							}
+						});
+
+						// The master key is stored as Base64 in the saved settings row only after
+						// setup succeeds.
+						if(result != null && result.Result != null && result.Result == true)
+						{
+							string MKString = Convert.ToBase64String(BLManager.Instance.MK);
+
+							var appVariable = App.Database.GetFirstItem();
+							appVariable.MK = MKString;
+							App.Database.SaveItem(appVariable);
+
+							if (App.CurrentFile != null)
+							{
+								// A file that was waiting for the passphrase is told it may
+								// continue.
+								MessagingCenter.Send<Model.FileList.File>(App.CurrentFile, "RequestPassphrase_Ok");
+							}
+
+							await Navigation.PopToRootAsync();
+						}
+						else if (result != null && result.ResponseHttpStatusCode == HttpStatusCode.PreconditionFailed)//status code 412
+						{
+							await DisplayAlert("Attenzione", "Codice di cifratura già configurato da un altro client. Ti verrà richiesta il codice di cifratura configurato", "OK");
+							MessagingCenter.Send<SetPassphrase>(this, "SetPassphrase_RequestPassphrase");
+						}
+						else
+						{
+							await DisplayAlert("Attenzione", "Errore nella configurazione della cifratura, riprovare.", "OK");
+						}
+					}
+					else
+					{
+						await DisplayAlert("Attenzione", "Errore nella conferma del codice di cifratura", "OK");
+					}
+				}
+				else
+				{
+					// The eight-character minimum is checked only on the first pass; the second
+					// pass only has to match.
+					if (this.passphrase.Text.Length < 8)
+					{
+						await DisplayAlert("Attenzione", "Inserire minimo 8 caratteri", "OK");
+					}
+					else
+					{
+						App.Passphrase = this.passphrase.Text;
+						await Navigation.PushAsync(new SetPassphrase(true));
+					}
+				}
+			}
+			else
+			{
+				await DisplayAlert("Errore", "Inserire codice di cifratura prima di procedere", "OK");
+			}
+
+			// Reached on every path because each step is awaited, so the button works again once
+			// the tap has been handled.
+			this.imBusy = false;
+		}
+	}
+}

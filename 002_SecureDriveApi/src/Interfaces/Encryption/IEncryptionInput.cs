@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SecureDrive.Api.Interfaces.Encryption
+{
+    public interface IEncryptionInput
+    {
+        List<string> object_key { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SecureDrive.Api.Interfaces.LoginChallenge
+{
+    public interface ILoginChallenge
+    {
+        string challenge_response { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SecureDrive.Api.Interfaces.ResetPassPhrase
+{
+    public interface IResetPassPhraseInput
+    {
+        string enc_mk { get; set; }
+    }
+}

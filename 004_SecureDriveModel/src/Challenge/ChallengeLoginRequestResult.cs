@@ -1,0 +1,10 @@
+namespace SecureDrive.Model.Challenge
+{
+	/// <summary>
+	/// Holds the challenge string returned.
+	/// </summary>
+	public class ChallengeLoginRequestResult : IChallengeLoginRequestResult
+	{
+		public string challenge_response { get; set; }
+	}
+}

@@ -1,0 +1,11 @@
+namespace SecureDrive.Model.Enum
+{
+    /// <summary>
+    /// A client has only two states, unlinked or linked.
+    /// </summary>
+    public enum statusClient
+    {
+        UNLINKED,
+        LINKED
+    }
+}
