@@ -8,11 +8,9 @@ using System.Text.RegularExpressions;
 using SecureDrive.Model.Enum;
 using SecureDrive.Model.Proof;
 using SecureDrive.BL.Interfaces;
-using SecureDrive.Api.Client;
 using SecureDrive.Model.DeclareOperationRequest;
 using SecureDrive.Model.RequestCommit;
 using SecureDrive.Model.FileList;
-using SecureDrive.Model.Base;
 using SecureDrive.Model.BlackList;
 using System.Threading.Tasks;
 
@@ -294,7 +292,7 @@ namespace SecureDrive.BL.Classes
                 files.files_list.Add(file);
             }
 
-            EnqueueServerTask(object_key, filedata, ServerTaskType.NEWFILE, httpheaderprefix, "", "", IV, DEK);
+            EnqueueServerTask(object_key, filedata, ServerTaskType.NEW, httpheaderprefix, "", "", IV, DEK);
         }
 
         private bool IsFolder(string Path)
@@ -421,7 +419,7 @@ namespace SecureDrive.BL.Classes
             string Log = "";
             switch (task.Type)
             {
-                case ServerTaskType.NEWFILE:
+                case ServerTaskType.NEW:
                     Log = "L'operazione di inserimento di {0} è fallita.";
                     BLManager.Instance.CurrentFiles.RemoveFile(task.Path);
                     break;
@@ -758,7 +756,7 @@ namespace SecureDrive.BL.Classes
             switch (type)
             {
                 #region NEW FILE
-                case ServerTaskType.NEWFILE:
+                case ServerTaskType.NEW:
                     {
                         task.OperationTotal = 1;
                         if (IsFolder(path) == true)
@@ -864,7 +862,7 @@ namespace SecureDrive.BL.Classes
                             mess = "Download in corso...";
                             break;
                         }
-                    case ServerTaskType.NEWFILE:
+                    case ServerTaskType.NEW:
                         {
                             mess = "Caricamento in corso...";
                             break;

@@ -333,7 +333,7 @@ namespace SecureDrive.BL.Manager
                     fileListResult.last_commit.client.hostname = result.ResponseData.last_commit.client.hostname;
                     fileListResult.last_commit.client.id = result.ResponseData.last_commit.client.id;
                     fileListResult.last_commit.client.platform = result.ResponseData.last_commit.client.platform;
-                    fileListResult.last_commit.client.status = result.ResponseData.last_commit.client.status;
+                    fileListResult.last_commit.client.status = (Model.Enum.statusClient)System.Enum.Parse(typeof(Model.Enum.statusClient), result.ResponseData.last_commit.client.status, true);
                 }
             }
             return returnValue;
@@ -576,16 +576,16 @@ namespace SecureDrive.BL.Manager
 
             if ((int)svContext.ResponseHttpStatusCode == 200)
             {
-                return Model.Enum.ConnectedStatusEnum.NoCorrectMedia;
+                return Model.Enum.ConnectedStatusEnum.CONNECTED;
             }
             else
             if ((int)svContext.ResponseHttpStatusCode == 401)
             {
-                return Model.Enum.ConnectedStatusEnum.Disconected;
+                return Model.Enum.ConnectedStatusEnum.DISCONNECTED;
             }
             else
             {
-                return Model.Enum.ConnectedStatusEnum.NoNetwork;
+                return Model.Enum.ConnectedStatusEnum.ERROR;
             }
 
         }
@@ -772,7 +772,7 @@ namespace SecureDrive.BL.Manager
                 returnValue.Data.id = result.ResponseData.id;
                 returnValue.Data.email = result.ResponseData.email;
                 returnValue.Data.role = result.ResponseData.role;
-                returnValue.Data.status = result.ResponseData.status;
+                returnValue.Data.status = (Model.Enum.status)result.ResponseData.status;
                 returnValue.Data.max_quota = result.ResponseData.max_quota;
                 returnValue.Data.used_space = (result.ResponseData.used_space+result.ResponseData.versioning_used_space) ;
                 returnValue.Data.expiration_date = result.ResponseData.expiration_date;
@@ -867,7 +867,7 @@ namespace SecureDrive.BL.Manager
         public IBLResult<Model.Search.SearchResult> Search(Model.Search.ISearchParams input)
         {
             Api.Classes.Search.SearchParams param = new Api.Classes.Search.SearchParams();
-            param.order_by = input.order_by;
+            param.order_by = (Api.Enum.SearchSortOrderEnum)input.order_by;
             param.query = input.query;
             param.reverse = input.reverse;
             IApiResult<Api.Classes.Search.SearchList> result = null;
@@ -959,7 +959,7 @@ namespace SecureDrive.BL.Manager
 
                 rsearch.Data.proof.CreateSkipLists();
 
-                rsearch.Data.actions = Model.DownloadToken.DownloadTokenActions.Download;
+                rsearch.Data.actions = Model.DownloadToken.DownloadTokenActions.OK;
                 
                 
                 rsearch.Data.file = http.DownloadFile(rsearch.Data.download_url);
@@ -979,6 +979,40 @@ namespace SecureDrive.BL.Manager
             
 
             return rsearch;
+        }
+
+        /// <summary>
+        /// Downloads an object through its token; a SecureVault file is decrypted with its DEK,
+        /// itself unwrapped with EZPersonal, so Data is always the plain content.
+        /// </summary>
+        public IBLResult<byte[]> DownloadFile(string object_key)
+        {
+            IBLResult<Model.DownloadToken.DownloadTokenResult> token = GetDownloadToken(object_key);
+            BLResult<byte[]> returnValue = new BLResult<byte[]>() { Message = token.Message, Result = token.Result, ResponseHttpStatusCode = token.ResponseHttpStatusCode };
+            if (token.Result != true || token.Data == null || token.Data.file == null)
+            {
+                returnValue.Result = false;
+                return returnValue;
+            }
+
+            returnValue.Data = token.Data.file;
+            if (!String.IsNullOrEmpty(token.Data.encryption_dek))
+            {
+                if (EZPersonal == null && GetEzPersonal().Result != true)
+                {
+                    returnValue.Result = false;
+                    returnValue.Data = null;
+                    return returnValue;
+                }
+                byte[] dek = crypto.Decrypt(Convert.FromBase64String(token.Data.encryption_dek), EZPersonal, null);
+                returnValue.Data = dek == null ? null : crypto.Decrypt(token.Data.file, dek, null);
+                if (returnValue.Data == null)
+                {
+                    returnValue.Result = false;
+                    returnValue.Message = "Il download è fallito";
+                }
+            }
+            return returnValue;
         }
 
         public IBLResult<Model.BlackList.BlackListResult> GetBlackList()
@@ -1249,7 +1283,7 @@ namespace SecureDrive.BL.Manager
 
         public IBLResult<Model.ENC_Keychain.ENC_KeychainResult> GetENC_Keychain()
         {
-            IApiResult<Api.Classes.ENC_KeychainResponse> result = null;
+            IApiResult<Api.Classes.Encryption.ENC_KeychainResponse> result = null;
             result = apiClient.GetENC_Keychain();
             BLResult<Model.ENC_Keychain.ENC_KeychainResult> returnValue = new BLResult<Model.ENC_Keychain.ENC_KeychainResult>() { Message = result.Message, Result = result.Result };
             if (result.ResponseData != null)
@@ -1469,7 +1503,7 @@ namespace SecureDrive.BL.Manager
                     tmp.client.id = ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.id;
                     tmp.client.hostname = ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.hostname;
                     tmp.client.platform = ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.platform;
-                    tmp.client.status = ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.status;
+                    tmp.client.status = (Model.Enum.statusClient)System.Enum.Parse(typeof(Model.Enum.statusClient), ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.status, true);
                     tmp.client.commit_in_progress = ((SecureDrive.Api.Classes.Basis.BasisResponse)result.ResponseData).client.commit_in_progress;
                     
                 }

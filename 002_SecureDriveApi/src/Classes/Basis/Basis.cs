@@ -6,7 +6,7 @@ namespace SecureDrive.Api.Classes.Basis
     {
         public string basis { get; set; }
         public double date { get; set; }
-        public Client client { get; set; }
+        public ConnectedClient.ConnectedClient client { get; set; }
 
     }
 

@@ -22,7 +22,7 @@ namespace SecureDrive.Api.Classes.FileList
         /// Date arrives as a number, not a DateTime.
         /// </summary>
         public double date { get; set; }
-        public Client client { get; set; }
+        public ConnectedClient.ConnectedClient client { get; set; }
     }
 
     public class File
