@@ -109,12 +109,50 @@ namespace SecureDrive
             Content = stackLayout;
         }
 
+        /// <summary>
+        /// Checks the fields as ChangePasswordPage does, then changes the SecureVault passphrase:
+        /// the master key is wrapped again under the new one (BLManager.ChangePassPhrase).
+        /// </summary>
         public void OnConfirm(object sender, EventArgs e)
         {
+            string errore = null;
+            if ((passwordNuovaText.Text ?? "").Trim() == (passwordAttualeText.Text ?? "").Trim())
+            {
+                errore = "La nuova password deve essere diversa dalla precedente";
+            }
+            else if ((passwordNuovaText.Text ?? "").Length < 8)
+            {
+                errore = "La password deve essere minimo di 8 caratteri";
+            }
+            else if (passwordNuovaText.Text != passwordConfermaText.Text)
+            {
+                errore = "Le due password non corrispondono. Reinserire la conferma";
+                passwordConfermaText.Text = "";
+                passwordConfermaText.Focus();
+            }
+            else if (BLManager.Instance.ChangePassPhrase(App.Username, passwordAttualeText.Text ?? "", passwordNuovaText.Text).Result == true)
+            {
+                this.Navigation.PopAsync();
+                return;
+            }
+            else
+            {
+                errore = "Non è stato possibile cambiare password";
+            }
+
+            if (Device.OS == TargetPlatform.Android)
+            {
+                DependencyService.Get<IAlert>().ShowAlert("Errore", errore, "OK");
+            }
+            else
+            {
+                DisplayAlert("Errore", errore, "OK");
+            }
         }
 
         public void OnBack(object sender, EventArgs e)
         {
+            this.Navigation.PopAsync();
         }
     }
 }

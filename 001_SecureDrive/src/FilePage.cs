@@ -34,6 +34,7 @@ namespace SecureDrive
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Delegate.ActionBarComplete = true;
+                    App.CurrentPage = App.CurrentPageEnum.FilePage;
                     Delegate.CloseDetailPage();
                 });
             });
@@ -165,9 +166,9 @@ namespace SecureDrive
         {
             SharingPageDetail.IsLocked = true;
 
-            // Expired, expired-today and revoked links get the read-only detail page; every other
+            // Expired, deleted and modified links get the read-only detail page; every other
             // status gets the update page.
-            if ((item.SharingStatus == FileSharingStatusEnum.EXPIRED) || (item.SharingStatus == FileSharingStatusEnum.EXPIRED_TODAY) || (item.SharingStatus == FileSharingStatusEnum.REVOKED))
+            if ((item.SharingStatus == FileSharingStatusEnum.EXPIRED) || (item.SharingStatus == FileSharingStatusEnum.DELETED) || (item.SharingStatus == FileSharingStatusEnum.MODIFIED))
             {
                 // expired o revoked
                 Page.Navigation.PushAsync(new SharingPageDetail(item, fileCellDelegate));

@@ -315,7 +315,7 @@ namespace SecureDrive
             bool processQueue = true;
             if (!imBusy)
             {
-                imBusy = false;
+                imBusy = true;
 
                 SecureDrive.Model.FileList.File selectedItem = (sender as FolderCell)?.BindingContext as SecureDrive.Model.FileList.File;
 
@@ -416,6 +416,7 @@ namespace SecureDrive
                         string message = string.Empty;
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            imBusy = false;
                             if (App.IsDebugMode)
                                 message = "Errore: " + ex.Message;
                             else
@@ -428,7 +429,7 @@ namespace SecureDrive
         }
 
         /// <summary>
-        /// Always returns to the root page and marks the file page as current with FromDetail set,
+        /// Always returns to the root page and marks the file page as current with FromDetail cleared,
         /// whatever action opened this page.
         /// </summary>
         private void CloseFolderPage()
@@ -437,7 +438,8 @@ namespace SecureDrive
             imBusy = false;
             // The pop is not awaited, so App state is updated before the navigation finishes.
             Navigation.PopToRootAsync();
-            App.FromDetail = true;
+            App.FromDetail = false;
+            DetailPage.IsLocked = false;
             App.CurrentPage = App.CurrentPageEnum.FilePage;
         }
 

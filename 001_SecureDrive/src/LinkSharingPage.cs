@@ -7,8 +7,6 @@ using SecureDrive.Model;
 using System.Text.RegularExpressions;
 using SecureDrive.Model.FileList;
 using SecureDrive.BL.Manager;
-using Model.Shared;
-using SecureDrive.Components;
 using SecureDrive.Extensions;
 using SecureDrive.Controls;
 using SecureDrive.Model.PublicShareEntity;

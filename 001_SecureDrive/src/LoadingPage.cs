@@ -3,15 +3,12 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 using SecureDrive.Model;
-using SecureDrive.Components;
 using SecureDrive.Extensions;
 using SecureDrive.Controls;
 using SecureDrive.Model.FileList;
 using SecureDrive.BL.Manager;
 using SecureDrive.Api;
-using SecureDrive.Services;
 
-using SecureDrive.Api.Shared;
 
 
 

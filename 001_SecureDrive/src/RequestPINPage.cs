@@ -267,7 +267,7 @@ namespace SecureDrive
 
 						// Starts as the error status, so a connection check that never assigns a
 						// value shows the retry alert.
-						ConnectedStatusEnum connectionStatus = ConnectedStatusEnum.ErrorInProgress;
+						ConnectedStatusEnum connectionStatus = ConnectedStatusEnum.ERROR;
 						// The connection check runs off the UI thread while the loading popup is
 						// shown.
 						await Task.Run(() =>
@@ -279,10 +279,10 @@ namespace SecureDrive
 
 						switch (connectionStatus)
 						{
-							case ConnectedStatusEnum.ErrorInProgress:
+							case ConnectedStatusEnum.ERROR:
 								await DisplayAlert("Attenzione", "Errore durante l’accesso, riprovare.", "Ok");
 								break;
-							case ConnectedStatusEnum.Connected:
+							case ConnectedStatusEnum.CONNECTED:
 								App.Retype = false;
 								if (Device.OS == TargetPlatform.iOS)
 								{
@@ -297,7 +297,7 @@ namespace SecureDrive
 									MessagingCenter.Send<RequestPINPage>(this, "Close");
 								}
 								break;
-							case ConnectedStatusEnum.NotConnected:
+							case ConnectedStatusEnum.DISCONNECTED:
 								// Resets the wrong-PIN count on this path only; a correct PIN on
 								// the other paths leaves the count as it was.
 								failedPINCounter = 0;

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using SecureDrive.BL.Protocol;
 using SecureDrive.Models;
 
 namespace SecureDrive

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Xamarin.Forms;
-using SecureDrive.BL.Exceptions;
 using SecureDrive.BL.Interfaces;
 using SecureDrive.BL.Manager;
 using System.Threading.Tasks;
@@ -76,7 +75,7 @@ namespace SecureDrive
 				 return view.Y + view.Height + 20;
 			 }));
 
-			this.passphrase = new Entry { WidthRequest = 280, IsPassword = true };
+			this.passphrase = new Entry { WidthRequest = 280, IsPassword = true, Text = string.Empty };
 			StackLayout passphraseEntryStackLayout = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,

@@ -35,6 +35,9 @@ namespace SecureDrive
 			var sessiontables = new TextCell {TextColor=Color.Black, Text = "Elenco Sessioni",IsEnabled=false, Command=new Command(async()=>{
 					Navigation.PushAsync(new ClientListPage(false));
 				}) };
+			var changepassword = new TextCell {TextColor=Color.Black, Text = "Modifica Password", Command=new Command(async()=>{
+					Navigation.PushAsync(new ChangePasswordPage());
+				}) };
 			var app = new TitleCell {IsEnabled=false};
 			if (Device.OS == TargetPlatform.iOS) {
 				var applabel= new Label { Text = "UTILIZZO", BackgroundColor = Color.FromRgb (231, 231, 231) };
@@ -84,6 +87,7 @@ namespace SecureDrive
 			var headersection = new TableSection ();
 			headersection.Add(clienttable);
 			headersection.Add (sessiontables);
+			headersection.Add (changepassword);
 			root.Add (headersection);
 			var applicationSection = new TableSection ("UTILIZZO"){SalvaPassword};
 			root.Add (applicationSection);

@@ -71,7 +71,7 @@ namespace SecureDrive
             imageSharing = new Image { HorizontalOptions = LayoutOptions.StartAndExpand };
             // These are three separate ifs, not an else chain; at most one matches. Any other
             // status leaves the text and image empty while both actions stay visible.
-            if (file.SharingStatus == FileSharingStatusEnum.Deleted)
+            if (file.SharingStatus == FileSharingStatusEnum.DELETED)
             {
                 statusSharing.Text = "File eliminato dal momento della condivisione";
                 // A deleted file cannot be re-shared, so only the renew action is hidden;
@@ -79,10 +79,10 @@ namespace SecureDrive
                 RenewSharing.IsVisible = false;
                 RenewLabel.IsVisible = false;
                 imageSharing.Source = ImageSource.FromFile("eliminato.png");
-            } if (file.SharingStatus == FileSharingStatusEnum.Expired) {
+            } if (file.SharingStatus == FileSharingStatusEnum.EXPIRED) {
                 statusSharing.Text = "Condivisione scaduta (o annullata)";
                 imageSharing.Source = ImageSource.FromFile("cond_scaduta.png");
-            } if (file.SharingStatus == FileSharingStatusEnum.Updated)
+            } if (file.SharingStatus == FileSharingStatusEnum.MODIFIED)
             {
                 statusSharing.Text = "File modificato dal momento della condivisione";
                 imageSharing.Source = ImageSource.FromFile("modificato.png");

@@ -15,17 +15,17 @@ namespace SecureDrive
 
             TableRoot root = new TableRoot();
             TableSection section = new TableSection();
-            tableView.Root.Add(root);
+            tableView.Root = root;
             root.Add(section);
 
             // Toggle switch to enable/disable password saving
-            CustomSwitchCell cellSwitchChangePassword = new CustomSwitchCell
+            SettingsSwitchCell cellSwitchChangePassword = new SettingsSwitchCell
             {
                 Text = "Salva password"
             };
             section.Add(cellSwitchChangePassword);
 
-            CustomTextCell cellModificaPassword = new CustomTextCell();
+            TextCell cellModificaPassword = new TextCell();
             cellModificaPassword.Text = "Modifica Password";
             cellModificaPassword.Tapped += (sender, e) =>
             {

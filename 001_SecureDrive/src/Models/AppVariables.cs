@@ -14,7 +14,7 @@ namespace SecureDrive.Models
         public int ID
         {
             get { return _id; }
-            set { value = _id; }
+            set { _id = value; }
         }
 
         public string PublicKey { get; set; }

@@ -1861,7 +1861,11 @@ namespace SecureDrive.BL.Manager
             return returnValue;
         }
 
-        public IBLResult<Model.Encryption.EncryptionSystemResult> EncryptionSetup(string Username, string PassPhrase)
+        /// <summary>
+        /// Wraps the master key under the passphrase: HMAC (key from username and passphrase hash)
+        /// followed by the AES encryption under the PBKDF2 key; GetMK unwraps it.
+        /// </summary>
+        private byte[] WrapMK(string Username, string PassPhrase, byte[] MK_decrypted)
         {
             string strkey32 = crypto.HashString(PassPhrase);
             string saltString = Convert.ToBase64String(crypto.HashBytes(Encoding.UTF8.GetBytes(Username.ToLower())));
@@ -1871,6 +1875,15 @@ namespace SecureDrive.BL.Manager
             byte[] UsernameBytes = Encoding.UTF8.GetBytes(Username.ToLower());
             byte[] KeyR32Part = CombineBytes(UsernameBytes, DataSalt32);
             byte[] Key12RParts = crypto.HashBytes(KeyR32Part);
+
+            byte[] MK_encrypted = crypto.Encrypt(MK_decrypted, SecretKey, null);
+
+            byte[] mac = crypto.Hmac(MK_encrypted, Key12RParts);
+            return CombineBytes(mac, MK_encrypted);
+        }
+
+        public IBLResult<Model.Encryption.EncryptionSystemResult> EncryptionSetup(string Username, string PassPhrase)
+        {
             string Kkeyc_str = Convert.ToBase64String(crypto.GenerateRandomKey(32));
 
             byte[] MK_decrypted = Convert.FromBase64String(Convert.ToBase64String(crypto.GenerateRandomKey(32)));
@@ -1878,10 +1891,7 @@ namespace SecureDrive.BL.Manager
 
             string keychain = Newtonsoft.Json.JsonConvert.SerializeObject(new { ez_personal = enc_keychain_decrypted });
 
-            byte[] MK_encrypted = crypto.Encrypt(MK_decrypted, SecretKey, null);
-
-            byte[] mac = crypto.Hmac(MK_encrypted, Key12RParts);
-            byte[] ENC_MK_bytes = CombineBytes(mac, MK_encrypted);
+            byte[] ENC_MK_bytes = WrapMK(Username, PassPhrase, MK_decrypted);
             byte[] ENC_KeyChain_bytes = crypto.EncryptString(keychain.Replace(":", ": "), MK_decrypted, null);
 
             SecureDrive.Model.Encryption.SetupEncryptionSystemParams setupEncryptionSystemParams = new Model.Encryption.SetupEncryptionSystemParams();
@@ -1943,6 +1953,23 @@ namespace SecureDrive.BL.Manager
             }
 
             return returnValue;
+        }
+
+        /// <summary>
+        /// Changes the SecureVault passphrase: the master key, unwrapped with the old passphrase,
+        /// is wrapped again under the new one and sent with ResetPassPhrase; the key stays the same.
+        /// </summary>
+        public IBLResult ChangePassPhrase(string Username, string OldPassPhrase, string NewPassPhrase)
+        {
+            IBLResult result = GetMK(Username, OldPassPhrase);
+            if (result.Result != true)
+            {
+                return result;
+            }
+
+            Model.ResetPassPhrase.ResetPassPhraseParams param = new Model.ResetPassPhrase.ResetPassPhraseParams();
+            param.enc_mk = Convert.ToBase64String(WrapMK(Username, NewPassPhrase, this.MK));
+            return ResetPassPhrase(param);
         }
 
         public IBLResult GetEzPersonal()
