@@ -43,6 +43,8 @@ namespace SecureDrive.Droid
                     return Manifest.Permission.WriteExternalStorage;
 
                 case PermissionTaskEnum.DeleteTableItemView:
+                case PermissionTaskEnum.WriteFileExternalStorage:
+                case PermissionTaskEnum.ReadFileExternalStorage:
                     return Manifest.Permission.WriteExternalStorage;
             }
 

@@ -15,7 +15,7 @@ using SecureDrive.Model.ConnectedClients;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(ClientListPage), typeof(ClientListPageRenderer))]
+[assembly: ExportRenderer(typeof(SecureDrive.ClientListPage), typeof(ClientListPageRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

@@ -311,22 +311,22 @@ namespace SecureDrive.Droid
             menu.Menu.FindItem(Resource.Id.popup_menu_file_rename).SetVisible(false);
             menu.Menu.FindItem(Resource.Id.popup_menu_file_delete).SetVisible(false);
 
-            if (file.Buttons.HasFlag(FileSharingButtonsEnum.GoToFileDetailsButton))
+            if (file.Buttons.HasFlag(FileSharingButtonsEnum.CANCEL))
             {
                 menu.Menu.FindItem(Resource.Id.popup_menu_file_rename_details).SetVisible(true);
             }
 
-            if (file.Buttons.HasFlag(FileSharingButtonsEnum.CopyLinkButton))
+            if (file.Buttons.HasFlag(FileSharingButtonsEnum.LINKCOPY))
             {
                 menu.Menu.FindItem(Resource.Id.popup_menu_file_sharing_copy_link_details).SetVisible(true);
             }
 
-            if (file.Buttons.HasFlag(FileSharingButtonsEnum.DeleteButton))
+            if (file.Buttons.HasFlag(FileSharingButtonsEnum.DELETE))
             {
                 menu.Menu.FindItem(Resource.Id.popup_menu_file_sharing_delete_details).SetVisible(true);
             }
 
-            if (file.Buttons.HasFlag(FileSharingButtonsEnum.RenewButton))
+            if (file.Buttons.HasFlag(FileSharingButtonsEnum.RENEW))
             {
                 menu.Menu.FindItem(Resource.Id.popup_menu_file_sharing_renew).SetVisible(true);
             }

@@ -10,14 +10,10 @@ using Android.Views;
 using Android.Widget;
 using SecureDrive.BL.Manager;
 using SecureDrive.Extensions;
-using SecureDrive.Managers;
 using SecureDrive.Model.FileList;
-using SecureDrive.Utils;
-using SecureDrive.WebService.Constant;
 using Xamarin.Forms;
 using static Android.App.DatePickerDialog;
 using static Android.Widget.AdapterView;
-using static SecureDrive.Droid.DetailFragment;
 
 namespace SecureDrive.Droid
 {

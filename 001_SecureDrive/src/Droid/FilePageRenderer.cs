@@ -8,13 +8,9 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Java.IO;
-using Java.Util.Concurrent;
 using SecureDrive.BL.Manager;
 using SecureDrive.Extensions;
 using SecureDrive.Model.FileList;
-using SecureDrive.Services;
-using SecureDrive.Utils;
-using SecureDrive.WebService.Constant;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 

@@ -9,13 +9,10 @@ using Android.Runtime;
 using Android.Support.V4.Content;
 using Android.Views;
 using Android.Widget;
-using Java.Util.Concurrent;
 using Newtonsoft.Json.Linq;
 using SecureDrive.BL.Manager;
 using SecureDrive.Extensions;
 using SecureDrive.Model.FileList;
-using SecureDrive.Utils;
-using SecureDrive.WebService.Constant;
 using Xamarin.Forms;
 
 namespace SecureDrive.Droid
@@ -243,7 +240,7 @@ namespace SecureDrive.Droid
                 if (MainActivity.Instance.IsStopped)
                 {
                     MainActivity.Instance.IsStopped = false;
-                    if (BLManager.Instance.GetConnectedStatus() == Model.Enum.ConnectedStatusEnum.connectedStatus_HasConnection)
+                    if (BLManager.Instance.GetConnectedStatus() == Model.Enum.ConnectedStatusEnum.CONNECTED)
                     {
                         return GetFileList(@params[0], @params[1]);
                     }

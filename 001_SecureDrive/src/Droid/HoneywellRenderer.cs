@@ -29,7 +29,7 @@ namespace SecureDrive.Droid
         /// Overrides without calling the base, so the base focus handling never runs here; it only
         /// puts the mask back on.
         /// </summary>
-        protected override void OnFocusChanged(bool gainFocus, FocusSearchDirection direction, Rect previouslyFocusedRect)
+        protected override void OnFocusChanged(bool gainFocus, FocusSearchDirection direction, Android.Graphics.Rect previouslyFocusedRect)
         {
             Control.TransformationMethod = Android.Text.Method.PasswordTransformationMethod.Instance;
         }

@@ -3,7 +3,6 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using SecureDrive.Droid;
-using SecureDrive.ViewModels;
 using SecureDrive.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -62,7 +61,7 @@ namespace SecureDrive.Droid
 
 			Alert_Android.CurrentContext = this;
 
-			page = App.GetLoginPage (this);
+			page = (ContentPage)App.GetLoginPage (this);
 
 			SetPage (page);
 

@@ -14,7 +14,6 @@ using SecureDrive.Model.FileList;
 using SecureDrive.MimeTypeMap;
 using Android.Webkit;
 using System.Threading.Tasks;
-using CarouselView;
 using Android.Net;
 using Android.Provider;
 using SecureDrive.BL.Manager;
@@ -22,7 +21,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using Environment = Android.OS.Environment;
-using Android.Support.V4.App;
 using Android;
 using Permission = Android.Content.PM.Permission;
 
@@ -180,7 +178,7 @@ namespace SecureDrive.Droid
                     }
                     else
                     {
-                        var fp = new Views.FilePage(this);
+                        var fp = new FilePage(this);
                         this.EventDelegate = fp.Delegate;
                         this.EventDelegate.BLManager = fp.Delegate.BLManager = BLManager.Instance;
                         App.RefreshFileList = true;
@@ -815,7 +813,7 @@ namespace SecureDrive.Droid
 
         // Binding with AutoCreate starts the sync service if it is not running. OnServiceConnected
         // then stores its binder.
-        public void ShowFilePage(Views.FilePage fp)
+        public void ShowFilePage(FilePage fp)
         {
             isLogin = false;
             Intent myServiceIntent = new Intent(this, typeof(BackgroundService));
@@ -825,7 +823,7 @@ namespace SecureDrive.Droid
             base.SetPage(App.GetFilePage(fp));
         }
 
-        public void ShowFolderPage(Views.FolderPage fp)
+        public void ShowFolderPage(FolderPage fp)
         {
             isLogin = false;
             Intent myServiceIntent = new Intent(this, typeof(BackgroundService));

@@ -10,7 +10,6 @@ using Java.IO;
 using Android.Text;
 using Android.Text.Style;
 using Java.Lang;
-using Java.Nio.Channels;
 using System.Threading.Tasks;
 using SecureDrive.BL.Manager;
 using SecureDrive.Api.Interfaces;
@@ -19,10 +18,9 @@ using Android.App;
 using System.IO.IsolatedStorage;
 using Android.Views;
 using Android.Util;
-using SecureDrive.Model.Interfaces;
 using Android.Widget;
 
-[assembly: ExportRenderer(typeof(PreviewDetail), typeof(PreviewDetailRenderer))]
+[assembly: ExportRenderer(typeof(SecureDrive.PreviewDetail), typeof(PreviewDetailRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

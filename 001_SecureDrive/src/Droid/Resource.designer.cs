@@ -239,11 +239,13 @@ namespace SecureDrive.Droid {
             public const int condividiconlink = 2130837680;
             public const int copylink = 2130837681;
             public const int criptato = 2130837682;
+            public const int delete = 2130837735;
             public const int DIC = 2130837683;
             public const int elimina = 2130837684;
             public const int eliminato = 2130837685;
             public const int FEB = 2130837686;
             public const int @file = 2130837687;
+            public const int folder = 2130837736;
             public const int GEN = 2130837688;
             public const int GIU = 2130837689;
             public const int header_bg = 2130837690;
@@ -256,9 +258,12 @@ namespace SecureDrive.Droid {
             public const int ic_action_search = 2130837697;
             public const int ic_action_settings = 2130837698;
             public const int ic_action_upload = 2130837699;
+            public const int ic_back = 2130837737;
             public const int ic_launcher = 2130837700;
+            public const int ic_selected = 2130837738;
             public const int ic_spinner = 2130837701;
             public const int Icon = 2130837702;
+            public const int icon = 2130837739;
             public const int indietro = 2130837703;
             public const int info = 2130837704;
             public const int inviafile = 2130837705;
@@ -271,6 +276,7 @@ namespace SecureDrive.Droid {
             public const int MAG = 2130837712;
             public const int MAR = 2130837713;
             public const int modificato = 2130837714;
+            public const int move = 2130837740;
             public const int NOV = 2130837715;
             public const int ok = 2130837716;
             public const int OTT = 2130837717;
@@ -281,6 +287,7 @@ namespace SecureDrive.Droid {
             public const int SecureDrive = 2130837722;
             public const int securesync = 2130837723;
             public const int securevault = 2130837724;
+            public const int send = 2130837741;
             public const int SET = 2130837725;
             public const int splash = 2130837726;
             public const int SplashScreen = 2130837727;
@@ -305,6 +312,8 @@ namespace SecureDrive.Droid {
             public const int CheckedItem = 2131427328;
             public const int Data = 2131427334;
             public const int FolderCellRL = 2131427362;
+            public const int FolderImage = 2131427382;
+            public const int FolderText = 2131427383;
             public const int IconMenu = 2131427361;
             public const int IconMenuClient = 2131427335;
             public const int LabelDetail = 2131427346;
@@ -314,8 +323,15 @@ namespace SecureDrive.Droid {
             public const int SelectItem = 2131427358;
             public const int Text = 2131427337;
             public const int UpdateDate = 2131427360;
+            public const int UpdateText = 2131427384;
             public const int actionBack = 2131427348;
+            public const int action_MySecureDrive = 2131427385;
+            public const int action_Settings = 2131427386;
+            public const int action_ShowAll = 2131427387;
             public const int action_create = 2131427355;
+            public const int action_multiselect_delete = 2131427388;
+            public const int action_multiselect_email = 2131427389;
+            public const int action_multiselect_move = 2131427390;
             public const int action_my_securedrive = 2131427372;
             public const int action_overflow = 2131427369;
             public const int action_photo = 2131427356;
@@ -323,38 +339,72 @@ namespace SecureDrive.Droid {
             public const int action_settings = 2131427371;
             public const int action_share = 2131427370;
             public const int action_upload = 2131427354;
+            public const int bodyDettaglio = 2131427391;
             public const int bottomLayout = 2131427353;
+            public const int btnFolder = 2131427392;
+            public const int btnLayoutFolder = 2131427393;
+            public const int btnLoad = 2131427394;
+            public const int btnTakePhoto = 2131427395;
             public const int cancel = 2131427381;
             public const int clientSessionList = 2131427330;
             public const int client_list_fragment = 2131427329;
             public const int condividi = 2131427374;
+            public const int contentFrame = 2131427396;
+            public const int content_frame = 2131427397;
             public const int delete = 2131427378;
             public const int detailImage = 2131427340;
             public const int detailNotAvailable = 2131427341;
+            public const int detail_not_available = 2131427398;
             public const int elimina = 2131427377;
+            public const int empty_view_file_shared_folder = 2131427399;
             public const int file_browser_fragment = 2131427366;
+            public const int file_header = 2131427400;
             public const int file_list_fragment = 2131427365;
             public const int file_picker_image = 2131427350;
             public const int file_picker_text = 2131427351;
             public const int file_picker_updateDate = 2131427352;
+            public const int files_fragment = 2131427401;
+            public const int footerGiu = 2131427402;
             public const int headerID = 2131427363;
             public const int iconDetail = 2131427345;
             public const int iconLabelDetail = 2131427344;
             public const int imageIconSecureDrive = 2131427336;
+            public const int img = 2131427403;
+            public const int info_download_path_search_layout = 2131427404;
+            public const int ivFileIcon = 2131427405;
+            public const int ivFlip = 2131427406;
+            public const int labelDetail = 2131427407;
             public const int layoutClientRow = 2131427331;
             public const int layoutDetail = 2131427339;
             public const int linkcopy = 2131427380;
             public const int list = 2131427357;
+            public const int nameRename = 2131427408;
             public const int overPanel = 2131427342;
+            public const int popup_menu_file_delete = 2131427409;
+            public const int popup_menu_file_move = 2131427410;
+            public const int popup_menu_file_rename = 2131427411;
+            public const int popup_menu_file_rename_details = 2131427412;
+            public const int popup_menu_file_share = 2131427413;
+            public const int popup_menu_file_sharing_copy_link_details = 2131427414;
+            public const int popup_menu_file_sharing_delete = 2131427415;
+            public const int popup_menu_file_sharing_delete_details = 2131427416;
+            public const int popup_menu_file_sharing_renew = 2131427417;
+            public const int primoPlusSeconda = 2131427418;
             public const int progressBar = 2131427343;
+            public const int progressBarRemove = 2131427419;
             public const int renameEditText = 2131427367;
             public const int renew = 2131427379;
             public const int rinomina = 2131427376;
             public const int scollega = 2131427373;
+            public const int seePreview = 2131427420;
             public const int sposta = 2131427375;
+            public const int stickyList = 2131427421;
             public const int textHeader = 2131427364;
             public const int title = 2131427338;
             public const int topLayout = 2131427347;
+            public const int tv_FileListDate = 2131427422;
+            public const int tv_FileListName = 2131427423;
+            public const int txtEmptyView = 2131427424;
             public const int txtMessage = 2131427349;
             
             static Id() {
@@ -367,20 +417,29 @@ namespace SecureDrive.Droid {
         
         public partial class Layout {
             
+            public const int BrowserFileLayout = 2130903055;
             public const int @checked = 2130903040;
             public const int Client = 2130903041;
+            public const int ClientFragment = 2130903056;
             public const int ClientList = 2130903042;
+            public const int ClientListLayout = 2130903057;
             public const int ClientRow = 2130903043;
             public const int customActionBar = 2130903044;
             public const int Detail = 2130903045;
             public const int emptyList = 2130903046;
             public const int file_picker_list_item = 2130903047;
             public const int FileList = 2130903048;
+            public const int FileListFrag = 2130903058;
+            public const int FilePage = 2130903059;
             public const int FileRow = 2130903049;
             public const int FolderCell = 2130903050;
+            public const int FolderRowViewTablet = 2130903060;
             public const int header = 2130903051;
+            public const int list_item_file = 2130903061;
             public const int Main = 2130903052;
             public const int MainBrowser = 2130903053;
+            public const int Preview_Detail = 2130903062;
+            public const int Rename = 2130903063;
             public const int renamePage = 2130903054;
             
             static Layout() {
@@ -393,9 +452,11 @@ namespace SecureDrive.Droid {
         
         public partial class Menu {
             
+            public const int actionbar_menu = 2131361795;
             public const int actionBarMenu = 2131361792;
             public const int clientMenu = 2131361793;
             public const int main_menu = 2131361794;
+            public const int popup_menu_file = 2131361796;
             
             static Menu() {
                 global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -423,6 +484,11 @@ namespace SecureDrive.Droid {
             public const int Hello = 2131165184;
             public const int Passhrase = 2131165204;
             public const int action_create = 2131165195;
+            public const int action_file_home = 2131165212;
+            public const int action_file_view = 2131165213;
+            public const int action_multiselect_delete = 2131165214;
+            public const int action_multiselect_email = 2131165215;
+            public const int action_multiselect_move = 2131165216;
             public const int action_photo = 2131165196;
             public const int action_search = 2131165192;
             public const int action_settings = 2131165193;
@@ -433,16 +499,22 @@ namespace SecureDrive.Droid {
             public const int condivisione = 2131165203;
             public const int detail = 2131165190;
             public const int elimina = 2131165205;
+            public const int files_empty_view = 2131165217;
+            public const int label_sync_in_progress = 2131165218;
+            public const int label_title_mysecuredrive = 2131165219;
             public const int listViewEmpty = 2131165199;
             public const int listViewEmptySearch = 2131165200;
             public const int listViewEmptyShared = 2131165201;
+            public const int list_file_empty = 2131165220;
             public const int myFile = 2131165186;
             public const int mySecureDrive = 2131165191;
+            public const int operationStatus_onGoing = 2131165221;
             public const int operationsLoading = 2131165208;
             public const int rinomina = 2131165206;
             public const int search_app_name = 2131165198;
             public const int search_hint = 2131165197;
             public const int sessionActive = 2131165189;
+            public const int shares_empty_view = 2131165222;
             public const int sharing = 2131165210;
             public const int sposta = 2131165207;
             public const int tapForDownload = 2131165209;
@@ -463,6 +535,7 @@ namespace SecureDrive.Droid {
             public const int CustomActionBarTheme_ActionBar_SubTitleTextStyle = 2131296261;
             public const int CustomActionBarTheme_ActionBar_Text = 2131296260;
             public const int CustomDialogTheme = 2131296257;
+            public const int CustomLoadingDialogTheme = 2131296262;
             public const int Theme_Splash = 2131296256;
             
             static Style() {

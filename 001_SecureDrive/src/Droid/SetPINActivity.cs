@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Database;
 using Android.Graphics;
 using Android.OS;
 using Android.Webkit;
@@ -43,11 +42,11 @@ namespace SecureDrive.Droid
             Window.SetSoftInputMode(SoftInput.StateAlwaysVisible);
             if (req == "MainActivity")
             {
-                SetPage(new NavigationPage(new SetPINPage(MainActivity.Instance)));
+                SetPage(new NavigationPage(new SetPINPage(MainActivity.Instance, false)));
             }
             else if (req == "LoginActivity")
             {
-                SetPage(new NavigationPage(new SetPINPage(LoginActivity.Instance)));
+                SetPage(new NavigationPage(new SetPINPage(LoginActivity.Instance, false)));
             }
         }
 

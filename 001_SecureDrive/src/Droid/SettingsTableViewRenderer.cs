@@ -1,5 +1,4 @@
 using Android.Content;
-using SecureDrive.Model.Clients;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics.Drawables;
 using Xamarin.Forms;

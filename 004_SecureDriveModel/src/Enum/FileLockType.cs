@@ -1,7 +1,7 @@
 namespace SecureDrive.Model.Enum
 {
     /// <summary>
-    /// PARENT is the one lock type with no matching ServerTaskType value.
+    /// PARENT and CryptingLock have no matching ServerTaskType value; File.IsLocked never gives CryptingLock.
     /// </summary>
     public enum FileLockType
     {
@@ -10,6 +10,7 @@ namespace SecureDrive.Model.Enum
         MOVE,
         RENAME,
         DOWNLOAD,
-        PARENT
+        PARENT,
+        CryptingLock
     }
 }
