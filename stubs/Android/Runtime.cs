@@ -7,13 +7,13 @@
 //           FileRequest (asked for a file path when the app starts the camera or a picker; null = cancelled),
 //           LogCat (Android log lines), App (the app's assembly).
 //   Run     Launch(app) starts its [Activity(MainLauncher = true)]; StartActivity(intent) starts an activity
-//           from outside (a share); Home() / Open() leave the app and bring it back; RunUntilIdle(timeout) runs
+//           from outside (a share), Resolve(intent) is the app's activity that takes it (null: none); Home() / Open() leave the app and bring it back; RunUntilIdle(timeout) runs
 //           posted work until nothing is pending or running (false on timeout; an exception thrown by the app
 //           comes out of it, as a crash would).
-//   Screen  CurrentActivity, Activities, ContentView(activity), TopPage(activity) (top modal or root Forms
+//   Screen  InBackground (after Home, until Open or a start), CurrentActivity, Activities, ContentView(activity), TopPage(activity) (top modal or root Forms
 //           page), CurrentPage (the page on screen), Renderer(element) (the native view of an element with an
 //           exported renderer), CellView(cell), Children(view), Rows(list), Header(list, position),
-//           IdName(view), ClassName(view), Text(view), ImageName(view), ActionBarUp(activity), OptionsMenu(),
+//           IdName(view), ClassName(view), Text(view), ImageName(view), Clickable(view), ActionBarUp(activity), OptionsMenu(),
 //           ActionMode, PopupMenu, Items(menu), Title(item), Dialogs, DialogTitle/DialogMessage/DialogButtons/
 //           DialogItems/DialogView(dialog), Notifications, ClipboardText, ForeignIntent(activity) (the intent an
 //           other app's screen shows), Describe(intent | notification), TakeEvents() (toasts, other apps opened,
@@ -125,6 +125,7 @@ namespace Android.Runtime
         }
 
         public static void StartActivity(Intent intent) => Start(null, intent, -1);
+        public static Type Resolve(Intent intent) => intent.Component ?? FindActivity(intent);
 
         public static void Home()
         {
@@ -167,6 +168,7 @@ namespace Android.Runtime
         {
             if (filter == null) return true;
             if (type == null) return false;
+            if (type == "*/*") return true;
             return filter.EndsWith("/*") ? type.StartsWith(filter.Substring(0, filter.Length - 1), StringComparison.OrdinalIgnoreCase) : string.Equals(filter, type, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -264,6 +266,7 @@ namespace Android.Runtime
             lock (gate) { var list = events.ToList(); events.Clear(); return list; }
         }
 
+        public static bool InBackground => inBackground;
         public static Activity CurrentActivity => Top;
         public static IReadOnlyList<Activity> Activities => Stack.ToList();
         public static View ContentView(Activity activity) => activity.ContentView;
@@ -282,6 +285,7 @@ namespace Android.Runtime
         public static string IdName(View view) => view.Id == 0 ? null : Res.Name("Id", view.Id);
         public static string ClassName(View view) => (view as XmlViewGroup)?.TagName ?? view.GetType().Name;
         public static string Text(View view) => view is SearchView s ? (s.Expanded ? s.Query : null) : (view as TextView)?.Text;
+        public static bool Clickable(View view) => view.HasClick || view is SearchView;
         public static string ImageName(View imageView) => imageView is ImageView i ? (i.ImageResource != 0 ? Res.Name("Drawable", i.ImageResource) ?? i.ImageResource.ToString() : i.Bitmap?.Path) : null;
 
         public static IReadOnlyList<IMenuItem> OptionsMenu()

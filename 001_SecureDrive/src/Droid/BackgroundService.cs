@@ -13,7 +13,7 @@ using SecureDrive.Model.FileList;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(BackgroundService))]
+[assembly: Xamarin.Forms.Dependency(typeof(MyServiceBinder))]
 namespace SecureDrive.Droid
 {
     /// <summary>
@@ -148,9 +148,11 @@ namespace SecureDrive.Droid
     //Custom binder that connects with actual service that will process file operated
     public class MyServiceBinder : Binder, IBackgroundService
     {
-        BackgroundService service;
+        BackgroundService bound;
+        // DependencyService keeps one instance: the service is read from MainActivity's binder when it was not connected yet at creation.
+        BackgroundService service { get { return bound ?? MainActivity.Instance?.myServiceBinder?.bound; } set { bound = value; } }
 
-        //Called from backgroundServiceClass
+        //Called from Dependency injection
         public MyServiceBinder()
         {
             if (MainActivity.Instance != null && MainActivity.Instance.myServiceBinder != null)
@@ -159,7 +161,7 @@ namespace SecureDrive.Droid
             }
         }
 
-        //Called from Dependency injection
+        //Called from backgroundServiceClass
         public MyServiceBinder(BackgroundService service)
         {
             this.service = service;

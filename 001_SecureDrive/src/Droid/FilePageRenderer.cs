@@ -14,6 +14,7 @@ using SecureDrive.Model.FileList;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.FilePage), typeof(SecureDrive.Droid.FilePageRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

@@ -5,6 +5,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(SecureDrive.FolderCell), typeof(SecureDrive.Droid.FolderCellRenderer))]
 namespace SecureDrive.Droid
 {
     public class FolderCellRenderer : ViewCellRenderer

@@ -18,6 +18,7 @@ using SecureDrive.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.PinEntry), typeof(SecureDrive.Droid.PinEntryRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

@@ -2,6 +2,7 @@ using SecureDrive.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.Controls.ImageButton), typeof(SecureDrive.Droid.ImageButtonRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.TextCell), typeof(SecureDrive.Droid.ImprovedTextCellRenderer))]
 namespace SecureDrive.Droid
 {
     public class ImprovedTextCellRenderer : TextCellRenderer

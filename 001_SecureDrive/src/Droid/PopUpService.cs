@@ -9,6 +9,7 @@ using Android.Widget;
 using SecureDrive.Droid;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SecureDrive.Droid.PopUpService))]
 namespace SecureDrive.Droid
 {
     /// <summary>

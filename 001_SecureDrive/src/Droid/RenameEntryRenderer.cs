@@ -3,6 +3,7 @@ using SecureDrive.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.RenameEntry), typeof(SecureDrive.Droid.RenameEntryRenderer))]
 namespace SecureDrive.Droid
 {
 	/// <summary>

@@ -8,6 +8,7 @@ using SecureDrive.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.RequestPINPage), typeof(SecureDrive.Droid.RequestPINPageRenderer))]
 namespace SecureDrive.Droid
 {
     /// <summary>

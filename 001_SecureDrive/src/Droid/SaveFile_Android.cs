@@ -12,6 +12,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SecureDrive.Droid.SaveFile_Android))]
 namespace SecureDrive.Droid
 {
     public class SaveFile_Android : ISaveFile

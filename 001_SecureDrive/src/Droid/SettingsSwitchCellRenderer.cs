@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Android.Graphics;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
+[assembly: Xamarin.Forms.ExportCell(typeof(SecureDrive.SettingsSwitchCell), typeof(SecureDrive.Droid.SettingsSwitchCellRenderer))]
 namespace SecureDrive.Droid
 {
     public class SettingsSwitchCellRenderer : SwitchCellRenderer

@@ -6,6 +6,7 @@ using Android.Graphics;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Android.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SecureDrive.SettingsTableView), typeof(SecureDrive.Droid.SettingsTableViewRenderer))]
 namespace SecureDrive.Droid
 {
     public class SettingsTableViewRenderer : TableViewRenderer
