@@ -25,11 +25,13 @@ namespace Device
   menu <item> [#n]            an item of the action bar menu (or of the open popup menu / action mode)
   back | home | open          the back key; leave the app (home screen); open it again from the launcher
   share <file> [<file>...]    share local files to the app from another app (SEND / SEND_MULTIPLE)
+  push <file> [<file>...]     copy local files into the phone's Download folder (as over USB)
   answer <path>               the file the next camera or picker request gets (empty: cancel)
   wait [seconds]              let time pass (default 1), running the app's work
   quit";
 
         static TextWriter output;
+        static string home;
         static readonly Queue<string> answers = new Queue<string>();
         static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
@@ -44,6 +46,9 @@ namespace Device
                 else { Console.Error.WriteLine("usage: Device [--data <dir>] [--fresh]"); return 2; }
             }
             data = Path.GetFullPath(data);
+            // An Android app runs in "/", where its relative paths resolve; the person's paths resolve from here.
+            home = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory("/");
             if (fresh && Directory.Exists(data)) Directory.Delete(data, true);
             Directory.CreateDirectory(data);
 
@@ -105,9 +110,14 @@ namespace Device
                 case "home": AndroidHost.Home(); return true;
                 case "open": AndroidHost.Open(); return true;
                 case "share": Share(Words(rest)); return true;
+                case "push":
+                    foreach (var f in Words(rest))
+                        if (!File.Exists(Full(f))) throw new DeviceError("no file " + Full(f));
+                        else File.Copy(Full(f), Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path, Path.GetFileName(f)), true);
+                    return true;
                 case "answer":
-                    answers.Enqueue(rest.Length == 0 ? null : Path.GetFullPath(Unquote(rest)));
-                    output.WriteLine("(the next camera or picker request gets " + (rest.Length == 0 ? "nothing: cancelled" : Path.GetFullPath(Unquote(rest))) + ")");
+                    answers.Enqueue(rest.Length == 0 ? null : Full(Unquote(rest)));
+                    output.WriteLine("(the next camera or picker request gets " + (rest.Length == 0 ? "nothing: cancelled" : Full(Unquote(rest))) + ")");
                     return false;
                 case "wait":
                     var seconds = rest.Length == 0 ? 1 : double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
@@ -190,7 +200,7 @@ namespace Device
         static void Share(List<string> files)
         {
             if (files.Count == 0) throw new DeviceError("share needs at least one file");
-            var paths = files.Select(Path.GetFullPath).ToList();
+            var paths = files.Select(Full).ToList();
             foreach (var p in paths) if (!File.Exists(p)) throw new DeviceError("no file " + p);
             var types = paths.Select(p => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(p).TrimStart('.')) ?? "application/octet-stream").Distinct().ToList();
             var majors = types.Select(t => t.Split('/')[0]).Distinct().ToList();
@@ -212,7 +222,7 @@ namespace Device
                 output.Write("?? " + AndroidHost.Describe(intent) + " wants a file; its path (empty: cancel): ");
                 var line = Console.In.ReadLine()?.Trim();
                 if (Console.IsInputRedirected) output.WriteLine(line);
-                path = string.IsNullOrEmpty(line) ? null : Path.GetFullPath(Unquote(line));
+                path = string.IsNullOrEmpty(line) ? null : Full(Unquote(line));
             }
             if (path != null && !File.Exists(path)) output.WriteLine("?? no file " + path + ": cancelled");
             return path;
@@ -268,6 +278,8 @@ namespace Device
             }
             return words;
         }
+
+        static string Full(string path) => Path.GetFullPath(path, home);
 
         static string Unquote(string s) => s.Length >= 2 && s.StartsWith("\"") && s.EndsWith("\"") ? s.Substring(1, s.Length - 2) : s;
     }

@@ -299,6 +299,7 @@ namespace Device
                     return;
                 case AW.ImageView image:
                     if (AndroidHost.Clickable(image)) Add("[" + (id == null ? AndroidHost.ImageName(image) : id + "=" + AndroidHost.ImageName(image)) + "]", id, AndroidHost.ImageName(image)).Tap = () => TapNative(image);
+                    else if (image.Drawable != null) Add("[picture: " + System.IO.Path.GetFileName(AndroidHost.ImageName(image)) + "]");
                     return;
                 case AW.ProgressBar _:
                     Add("(busy...)");
