@@ -761,13 +761,14 @@ namespace SecureDrive.Droid
 
         private void registerMessagingSendFile()
         {
+            MessagingCenter.Subscribe<DetailPage>(this, "SendMail", SendMailActionSend);
             MessagingCenter.Subscribe<File>(this, "sendFile", (File itemFile) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var intent = new Intent(Intent.ActionView);
                     var type = "";
-                    Android.Net.Uri url = Android.Net.Uri.Parse(itemFile.key);
+                    Android.Net.Uri url = Android.Net.Uri.FromFile(new Java.IO.File(Environment.GetExternalStoragePublicDirectory(Environment.DirectoryDownloads), itemFile.fileName));
                     var extension = System.IO.Path.GetExtension(itemFile.key);
                     // A file with no extension is not opened at all.
                     if (extension.Length > 0)

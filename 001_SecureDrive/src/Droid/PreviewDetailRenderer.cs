@@ -208,7 +208,7 @@ namespace SecureDrive.Droid
                     if (saveFileResult.Result.Value)
                     {
                         // Saves with the full path here; SavePdf passes only the file name.
-                        if (!DependencyService.Get<ISaveFile>().SaveDownloadedFile(filename, saveFileResult.Data))
+                        if (!DependencyService.Get<ISaveFile>().SaveFile(saveFileResult.Data, filename))
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
