@@ -94,7 +94,7 @@ namespace SecureDrive
 				if ((currentFiles != null) && (currentFiles.Exists (pathNuovaCartella)))
 				{
 					imBusy = false;
-					await DisplayAlert ("Crea Cartella", "La cartella è già esistente", "OK");
+					DependencyService.Get<IAlert> ().ShowAlert ("Crea Cartella", "La cartella è già esistente", "OK");
 					return;
 				}
 

@@ -196,7 +196,7 @@ namespace SecureDrive
 					if ((currentFiles != null) && (currentFiles.Exists (pathNuovaLavagna)))
 					{
 						imBusy = false;
-						DisplayAlert ("Rinomina Cartella", "La cartella è già esistente", "OK");
+						DependencyService.Get<IAlert> ().ShowAlert ("Rinomina Cartella", "La cartella è già esistente", "OK");
 						return;
 					}
 				}
@@ -205,7 +205,7 @@ namespace SecureDrive
 					if ((currentFiles != null) && (currentFiles.Exists (pathNuovaLavagna)))
 					{
 						imBusy = false;
-						DisplayAlert ("Rinomina File", "Il file è già esistente con questo nome", "OK");
+						DependencyService.Get<IAlert> ().ShowAlert ("Rinomina File", "Il file è già esistente con questo nome", "OK");
 						return;		
 					}
 				}
