@@ -325,7 +325,7 @@ namespace SecureDrive
                     {
                         if (_typeACtion == TypeActionFolder.Move)
                         {
-                            foreach (var item in _listFile)
+                            foreach (var item in _listFile.Take(1))
                             {
 
                                 string currentFolder = "";
