@@ -62,7 +62,7 @@ namespace Android.App
     {
         public string Title { get; set; }
         public string Subtitle { get; set; }
-        internal bool HomeAsUp;
+        internal bool HomeAsUp, Hidden;
         public abstract void SetDisplayHomeAsUpEnabled(bool showHomeAsUp);
         public abstract void SetDisplayShowHomeEnabled(bool showHome);
         public abstract void SetDisplayShowTitleEnabled(bool showTitle);

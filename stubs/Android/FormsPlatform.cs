@@ -287,6 +287,13 @@ namespace Xamarin.Forms.Platform.Android
                         ((IHostRenderer)renderer).SetElement(e);
                     }
                     var chain = Chain();
+                    // As Forms does on SetPage, push and pop: the action bar shows only for a page in a NavigationPage, and the menu is rebuilt.
+                    if (!chain.SequenceEqual(appeared))
+                    {
+                        activity.HostActionBar.Hidden = !chain.OfType<NavigationPage>().Any(n => n.CurrentPage != null && NavigationPage.GetHasNavigationBar(n.CurrentPage));
+                        activity.HostActionBar.HomeAsUp = false;
+                        activity.InvalidateOptionsMenu();
+                    }
                     foreach (var page in Enumerable.Reverse(appeared).Where(p => !chain.Contains(p)).ToList()) page.SendDisappearing();
                     foreach (var page in chain.Where(p => !appeared.Contains(p)).ToList()) page.SendAppearing();
                     appeared = chain;

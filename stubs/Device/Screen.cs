@@ -61,9 +61,10 @@ namespace Device
                 return s;
             }
             var bar = top.ActionBar;
-            var head = "== " + top.GetType().Name + ": " + bar.Title + (string.IsNullOrEmpty(bar.Subtitle) ? "" : " - " + bar.Subtitle);
-            if (AndroidHost.ActionBarUp(top)) s.Add("<- " + head.Substring(3), "<-").Tap = AndroidHost.TapUp; else s.Add(head);
-            s.Menu(AndroidHost.OptionsMenu(), "menu");
+            var hidden = AndroidHost.ActionBarHidden(top);
+            var head = "== " + top.GetType().Name + (hidden ? "" : ": " + bar.Title + (string.IsNullOrEmpty(bar.Subtitle) ? "" : " - " + bar.Subtitle));
+            if (!hidden && AndroidHost.ActionBarUp(top)) s.Add("<- " + head.Substring(3), "<-").Tap = AndroidHost.TapUp; else s.Add(head);
+            if (!hidden) s.Menu(AndroidHost.OptionsMenu(), "menu");
             var page = AndroidHost.TopPage(top);
             if (page != null) s.Page(page);
             else if (AndroidHost.ContentView(top) is AView content) s.Native(content);
