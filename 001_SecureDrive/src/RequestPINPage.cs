@@ -282,7 +282,7 @@ namespace SecureDrive
 							case ConnectedStatusEnum.ERROR:
 								await DisplayAlert("Attenzione", "Errore durante l’accesso, riprovare.", "Ok");
 								break;
-							case ConnectedStatusEnum.CONNECTED:
+							case ConnectedStatusEnum.DISCONNECTED:
 								App.Retype = false;
 								if (Device.OS == TargetPlatform.iOS)
 								{
@@ -297,7 +297,7 @@ namespace SecureDrive
 									MessagingCenter.Send<RequestPINPage>(this, "Close");
 								}
 								break;
-							case ConnectedStatusEnum.DISCONNECTED:
+							case ConnectedStatusEnum.CONNECTED:
 								// Resets the wrong-PIN count on this path only; a correct PIN on
 								// the other paths leaves the count as it was.
 								failedPINCounter = 0;
@@ -315,7 +315,7 @@ namespace SecureDrive
 										this.LoginManager.ShowFilePage(fp);
 									}
 
-									// Retype is set to true only when the check reports not
+									// Retype is set to true only when the check reports
 									// connected; every other exit sets it to false.
 									App.Retype = true;
 									App.PIN = firstItem.PIN;

@@ -200,13 +200,14 @@ namespace SecureDrive.Droid
                     || (first.RememberMe > 0 && !string.IsNullOrWhiteSpace(first.PIN) && first.PIN != App.PIN)))
                 {
                     // If we are already on the PIN page, the full login is opened instead of
-                    // stacking a second PIN request.
+                    // stacking a second PIN request; not logged in (the PIN asked at start),
+                    // OnActivityResult(3) shows the login page instead.
                     if (App.CurrentPage != App.CurrentPageEnum.PinPage)
                     {
                         App.RefreshFileList = false;
                         ShowRequestPINPage();
                     }
-                    else
+                    else if (BLManager.Instance.IsLogged)
                     {
                         App.Retype = false;
                         App.RefreshFileList = false;
@@ -422,7 +423,7 @@ namespace SecureDrive.Droid
         {
             DetailPage.IsLocked = false;
             SharingPageDetail.IsLocked = false;
-            if (App.CurrentPage == App.CurrentPageEnum.Settings || App.CurrentPage == App.CurrentPageEnum.ChangePassword)
+            if (App.CurrentPage == App.CurrentPageEnum.AboutPage || App.CurrentPage == App.CurrentPageEnum.ChangePassword)
             {
                 App.CurrentPage = App.CurrentPageEnum.Settings;
             }
