@@ -12,12 +12,20 @@ namespace SecureDrive.Tests
     {
         public static string Run(string url, params string[] commands)
         {
+            var data = Directory.CreateTempSubdirectory("sdphone").FullName;
+            var output = Run(url, data, true, commands);
+            Directory.Delete(data, true);
+            return output;
+        }
+
+        /// <summary>The same on the phone storage at data, kept after the run (a next start of the app); fresh wipes it first.</summary>
+        public static string Run(string url, string data, bool fresh, params string[] commands)
+        {
             var tfm = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var repo = tfm.Parent.Parent.Parent.Parent.Parent.FullName;
             var dll = Path.Combine(repo, "stubs", "Device", "bin", tfm.Parent.Name, tfm.Name, "Device.dll");
-            var data = Directory.CreateTempSubdirectory("sdphone").FullName;
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var a in new[] { dll, "--data", data, "--fresh" }) start.ArgumentList.Add(a);
+            foreach (var a in new[] { dll, "--data", data, fresh ? "--fresh" : null }) if (a != null) start.ArgumentList.Add(a);
             start.Environment["SECUREDRIVE_URL"] = url;
             using var device = Process.Start(start);
             var error = device.StandardError.ReadToEndAsync();
@@ -25,7 +33,6 @@ namespace SecureDrive.Tests
             device.StandardInput.Close();
             var output = device.StandardOutput.ReadToEndAsync();
             if (!device.WaitForExit(180000)) { device.Kill(true); throw new TimeoutException("the device did not finish:\n" + output.Result); }
-            Directory.Delete(data, true);
             return output.Result + error.Result;
         }
     }

@@ -1,0 +1,182 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using SecureDrive.Model.Login;
+using Xunit;
+
+namespace SecureDrive.Tests
+{
+    /// <summary>The jobs of access, PIN, settings, account and devices, done on the phone against the service stand-in.</summary>
+    public class AccessJobsTests
+    {
+        static readonly string[] Mario = { "type Username mario", "type Password password1" };
+        static readonly string[] Remembered = Mario.Concat(new[] { "toggle Ricordami", "tap ACCEDI" }).Concat(Pin("1234")).Concat(Pin("1234")).ToArray();
+
+        static string[] Pin(string pin) => pin.Select((d, i) => "type " + (i + 1) + " " + d).Append("tap CONFERMA").ToArray();
+        static string[] Steps(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
+
+        /// <summary>The screen shown after the n-th time the command was typed (1 = first, 0 = last).</summary>
+        static string After(string screens, string command, int n = 0)
+        {
+            var shown = screens.Split("\n\n> ").Where(b => b.StartsWith(command + "\n")).ToList();
+            var block = shown[n > 0 ? n - 1 : shown.Count - 1];
+            return block.Substring(block.IndexOf('\n') + 1);
+        }
+
+        static string Data() => Directory.CreateTempSubdirectory("sdphone").FullName;
+
+        /// <summary>The device's client as the account lists it (the test's BL logs in with the password).</summary>
+        static Model.ClientList.Client_List Device(Service s, string password = "password1")
+        {
+            Assert.True(s.BL.Login(new LoginParams { Username = "mario", Password = password }).Result);
+            return s.BL.GetClientList(false).Data.ClientList.Single(c => c.hostname != "telefono");
+        }
+
+        [Fact]
+        public void LoginLinksTheDeviceAndOpensItsSessionByChallenge()
+        {
+            using var s = new Service();
+            var screens = Phone.Run(s.Url, Steps("tap ACCEDI", "tap Riprova", Mario, "tap ACCEDI"));
+            Assert.DoesNotContain("!! ", screens);
+            Assert.StartsWith("== MainActivity\n-- LoginPage", After(screens, "tap ACCEDI", 1));
+            Assert.Contains("Nome utente o password errati", After(screens, "tap ACCEDI", 1));
+            var files = After(screens, "tap ACCEDI");
+            Assert.Contains("-- FilePage", files);
+            Assert.Contains("menu: Condivisioni | My SecureDrive | Impostazioni", files);
+            var device = Device(s);
+            Assert.True(device.connected);
+            Assert.Equal("ANDROID", device.platform);
+        }
+
+        [Fact]
+        public void LoginAgainstAStoppedServiceSaysItIsUnreachable()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var screen = After(Phone.Run(url, Steps(Mario, "tap ACCEDI")), "tap ACCEDI");
+            Assert.Contains("Il server non è raggiungibile", screen);
+            Assert.Contains("-- LoginPage", screen);
+        }
+
+        [Fact]
+        public void RicordamiSetsAPinThatTheNextStartAsksForAndThreeWrongOnesForget()
+        {
+            using var s = new Service();
+            var data = Data();
+            var first = Phone.Run(s.Url, data, true, Steps(Mario, "toggle Ricordami", "tap ACCEDI", "type 1 1", "type 2 2", "tap CONFERMA", "tap OK",
+                Pin("1234"), Pin("1239"), "tap OK", Pin("1234")));
+            Assert.Contains("Inserire PIN prima di procedere", After(first, "tap CONFERMA", 1));
+            Assert.Contains("Errore nella conferma PIN", After(first, "tap CONFERMA", 3));
+            Assert.Contains("-- FilePage", After(first, "tap CONFERMA"));
+            var linked = Device(s).last_login;
+
+            var next = Phone.Run(s.Url, data, false, Steps(Pin("1111"), "tap OK", Pin("1234")));
+            Assert.StartsWith("== RequestPINActivity", next.Split('\n')[1]);
+            Assert.Contains("PIN errato. Tentativo n.1 di 3.", After(next, "tap CONFERMA", 1));
+            Assert.Contains("> benvenuto.txt", After(next, "tap CONFERMA"));
+            Assert.True(Device(s).last_login > linked);
+
+            var forgot = Phone.Run(s.Url, data, false, Steps(Pin("1111"), "tap OK", Pin("2222"), "tap OK", Pin("3333")));
+            Assert.Contains("PIN errato. Tentativo n.2 di 3.", After(forgot, "tap CONFERMA", 2));
+            Assert.Contains("-- LoginPage\nUsername: []", After(forgot, "tap CONFERMA"));
+            Assert.Contains("-- LoginPage", Phone.Run(s.Url, data, false));
+            Directory.Delete(data, true);
+        }
+
+        [Fact]
+        public void ComingBackAsksThePinAndALostSessionGoesBackToLogin()
+        {
+            using var s = new Service();
+            var screens = Phone.Run(s.Url, Steps(Remembered, "home", "open", Pin("1234"),
+                "menu Impostazioni", "tap Client autorizzati", "tap IconMenuClient", "menu Scollega", "back", "back", "tap Documenti", "tap OK", Pin("1234")));
+            Assert.DoesNotContain("!! ", screens);
+            Assert.Contains("-- RequestPINPage", After(screens, "open"));
+            Assert.Contains("> benvenuto.txt", After(screens, "tap CONFERMA", 3));
+            Assert.Contains("Non sei più autorizzato. Ora verrai rimandato alla login", After(screens, "tap Documenti"));
+            var login = After(screens, "tap CONFERMA");
+            Assert.StartsWith("== LoginActivity", login);
+            Assert.Contains("Il tuo dispositivo non è più autorizzato. Rifai la login", login);
+        }
+
+        [Fact]
+        public void ADeviceUnlinkedFromAnotherClientIsToldSoAndLinksAgain()
+        {
+            using var s = new Service();
+            var data = Data();
+            Phone.Run(s.Url, data, true, Remembered);
+            var old = Device(s).id;
+            Assert.True(s.BL.UnlinkClient(old).Result);
+
+            var screens = Phone.Run(s.Url, data, false, Steps(Pin("1234"), "tap OK", Mario, "tap ACCEDI"));
+            Directory.Delete(data, true);
+            Assert.Contains("Il tuo dispositivo non è più autorizzato. Rifai la login", After(screens, "tap CONFERMA"));
+            Assert.Contains("-- FilePage", After(screens, "tap ACCEDI"));
+            var device = Device(s);
+            Assert.NotEqual(old, device.id);
+            Assert.True(device.connected);
+        }
+
+        [Fact]
+        public void SettingsListAndUnlinkClientsChangeThePasswordSaveItAndOpenTheirPages()
+        {
+            using var s = new Service();
+            s.LoginAndLink();
+            var data = Data();
+            var screens = Phone.Run(s.Url, data, true, Steps(Mario, "tap ACCEDI", "menu Impostazioni",
+                "tap Client autorizzati", "tap telefono IconMenuClient", "menu Scollega", "back", "tap Elenco Sessioni", "back",
+                "tap Modifica Password", "type \"Password attuale\" password1", "type \"Nuova password\" password1", "tap SALVA", "tap OK",
+                "type \"Nuova password\" breve", "tap SALVA", "tap OK", "type \"Nuova password\" password2", "type Ripeti password3", "tap SALVA", "tap OK",
+                "type Ripeti password2", "tap SALVA",
+                "toggle Salva password", Pin("1234"), Pin("1234"), "toggle Salva password",
+                "tap Informazioni", "back", "back", "menu Impostazioni", "tap Supporto"));
+            Assert.DoesNotContain("!! ", screens);
+            var clients = After(screens, "tap Client autorizzati");
+            Assert.Contains("> telefono | ANDROID", clients);
+            Assert.DoesNotContain("telefono", After(screens, "menu Scollega"));
+            Assert.Contains("-- ClientListPage \"Elenco sessioni\"\n> GENERIC", After(screens, "tap Elenco Sessioni"));
+            Assert.Contains("La nuova password deve essere diversa dalla precedente", screens);
+            Assert.Contains("La password deve essere minimo di 8 caratteri", screens);
+            Assert.Contains("Le due password non corrispondono. Reinserire la conferma", screens);
+            Assert.Contains("-- SettingPage", After(screens, "tap SALVA"));
+            Assert.Contains("-- SetPINPage", After(screens, "toggle Salva password", 1));
+            Assert.Contains("[x] Salva password", After(screens, "tap CONFERMA"));
+            Assert.Contains("[ ] Salva password", After(screens, "toggle Salva password"));
+            Assert.Contains("-- AboutPage", After(screens, "tap Informazioni"));
+            Assert.DoesNotContain("menu:", After(screens, "back", 3));
+            Assert.Contains("menu: Condivisioni | My SecureDrive | Impostazioni", After(screens, "back", 4));
+            Assert.Contains("* Opened in another app: android.intent.action.VIEW, data " + s.BL.BaseURL, After(screens, "tap Supporto"));
+            Device(s, "password2");
+            Assert.False(s.BL.Login(new LoginParams { Username = "mario", Password = "password1" }).Result);
+            Assert.Contains("-- LoginPage", Phone.Run(s.Url, data, false));
+            Directory.Delete(data, true);
+        }
+
+        [Fact]
+        public void MySecureDriveShowsTheAccountUsageAndLastModification()
+        {
+            using var s = new Service();
+            var page = After(Phone.Run(s.Url, Steps(Mario, "tap ACCEDI", "menu My SecureDrive")), "menu My SecureDrive");
+            Assert.Contains("-- MySecureDrivePage", page);
+            Assert.Contains("Account: mario@example.com", page);
+            Assert.Matches(@"Spazio utilizzato: 0 MB di 0[.,]95 MB \(0[.,]00%\)", page);
+            Assert.Contains("Ultima modifica: ", page);
+        }
+
+        [Fact]
+        public void QueuedOperationsRunInTheBackgroundServiceAndTheListRefreshes()
+        {
+            using var s = new Service();
+            var screens = Phone.Run(s.Url, Steps(Mario, "tap ACCEDI", "tap benvenuto.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina"));
+            var done = After(screens, "tap Rinomina");
+            Assert.Contains("* Notification: SecureDrive: Operazioni in corso...", done);
+            Assert.Contains("> saluti.txt", done);
+            Assert.Contains("- Ultima modifica", done);
+            Assert.DoesNotContain("notification 64", done);
+            s.BL.Login(new LoginParams { Username = "mario", Password = "password1" });
+            Assert.Contains("saluti.txt", s.Keys());
+        }
+    }
+}
