@@ -50,7 +50,9 @@ namespace Android.Content
     public class ClipboardManager : Java.Lang.Object
     {
         internal ClipboardManager() { }
-        public ClipData PrimaryClip { get; set; }
+        ClipData clip;
+        // What is copied shows on the device as an event line.
+        public ClipData PrimaryClip { get => clip; set { clip = value; AndroidHost.Event("Clipboard: " + value?.Text); } }
     }
 
     public abstract class ContentProvider : Java.Lang.Object { }

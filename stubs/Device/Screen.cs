@@ -132,6 +132,7 @@ namespace Device
                 case Entry entry: Field(entry, entry.Placeholder, entry.Text, Masked(entry)); return;
                 case Editor editor: Field(editor, editor.Placeholder, editor.Text, false); return;
                 case DatePicker date: Field(date, "date", date.Date.ToString(date.Format, CultureInfo.CurrentCulture), false); return;
+                case TimePicker time: Field(time, "time", time.Time.ToString(@"hh\:mm"), false); return;
                 case Button button:
                     Add("(" + button.Text + ")" + (button.IsEnabled ? "" : " (disabled)"), button.Text).Tap = () =>
                     {
@@ -174,7 +175,8 @@ namespace Device
             item.Type = t =>
             {
                 if (!view.IsEnabled) throw new DeviceError("the field is disabled");
-                if (view is DatePicker dp) { dp.Date = DateTime.Parse(t, CultureInfo.CurrentCulture); return; }
+                if (view is DatePicker dp) { dp.Date = DateTime.TryParseExact(t, dp.Format, CultureInfo.CurrentCulture, DateTimeStyles.None, out var d) ? d : DateTime.Parse(t, CultureInfo.CurrentCulture); return; }
+                if (view is TimePicker tp) { tp.Time = TimeSpan.Parse(t, CultureInfo.InvariantCulture); return; }
                 // Typed on the native field when the entry has one (its renderer writes it back), else on the entry.
                 if (view is Entry en && (AndroidHost.Renderer(en) as EntryRenderer)?.Control is AW.EditText native) AndroidHost.Type(native, t);
                 else if (view is InputView input) input.Text = t;
@@ -299,6 +301,7 @@ namespace Device
                     return;
                 case AW.ImageView image:
                     if (AndroidHost.Clickable(image)) Add("[" + (id == null ? AndroidHost.ImageName(image) : id + "=" + AndroidHost.ImageName(image)) + "]", id, AndroidHost.ImageName(image)).Tap = () => TapNative(image);
+                    else if (AndroidHost.ImageName(image) != null) Add("<" + (id == null ? "" : id + "=") + AndroidHost.ImageName(image) + ">");
                     return;
                 case AW.ProgressBar _:
                     Add("(busy...)");
@@ -343,6 +346,9 @@ namespace Device
                 rowItem.Line += " [" + name + (image != null && image != name ? "=" + image : "") + "]";
                 Add(null, name, rowText + " " + name).Tap = () => TapNative(view);
             }
+            // Icons that take no taps (e.g. a share's state) show as <id=image>.
+            foreach (var v in Descendants(row).Where(x => x != row && !AndroidHost.Clickable(x) && AndroidHost.ImageName(x) != null))
+                rowItem.Line += " <" + (AndroidHost.IdName(v) is string id ? id + "=" : "") + AndroidHost.ImageName(v) + ">";
         }
 
         static IEnumerable<AView> Descendants(AView v)
