@@ -412,7 +412,7 @@ namespace SecureDrive.Droid
                             NotifyDataSetChanged();
 
                             var a = MainActivity.Instance;
-                            a.setVisibilityEmptyView(Resource.Id.empty_view_file_shared_folder);
+                            a.setVisibilityEmptyView(Resource.String.shares_empty_view);
                         });
                     }
                 });
@@ -662,11 +662,11 @@ namespace SecureDrive.Droid
                 isActionModeEnabled = true;
                 if (((MainActivity)_context).FileListAdapter.RootFiles.Where(item => item.IsFolder() && item.isSelected()).Count() == 0)
                 {
-                    ActionMode.Menu.FindItem(Resource.Id.popup_menu_file_share).SetVisible(true);
+                    ActionMode.Menu.FindItem(Resource.Id.action_multiselect_email).SetVisible(true);
                 }
                 else
                 {
-                    ActionMode.Menu.FindItem(Resource.Id.popup_menu_file_share).SetVisible(false);
+                    ActionMode.Menu.FindItem(Resource.Id.action_multiselect_email).SetVisible(false);
                 }
             }
             else if (checkedCount == 0 && ActionMode != null) // user has unselected all files to be deleted/moved

@@ -207,8 +207,8 @@ namespace SecureDrive.Droid
 
                     if (saveFileResult.Result.Value)
                     {
-                        // Saves with the full path here; SavePdf passes only the file name.
-                        if (!DependencyService.Get<ISaveFile>().SaveDownloadedFile(filename, saveFileResult.Data))
+                        // Writes the preview cache at its full path under FilesDir, where the view reads it back.
+                        if (!DependencyService.Get<ISaveFile>().SaveFile(saveFileResult.Data, filename))
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
