@@ -202,10 +202,11 @@ namespace SecureDrive.Droid
                         // Showing a dialog on a finishing activity would throw, so it is skipped.
                         if (!((Activity)Alert_Android.CurrentContext).IsFinishing)
                         {
-                            // Any earlier dialog for this context is dropped from the map without
-                            // being dismissed.
+                            // An earlier dialog for this context (a second load started before the
+                            // first ended) is dismissed before it is replaced, or nothing would close it.
                             if (dialogs.ContainsKey(Alert_Android.CurrentContext.ToString()))
-                                dialogs.Remove(Alert_Android.CurrentContext.ToString());
+                                dialogs[Alert_Android.CurrentContext.ToString()].Dismiss();
+                            dialogs.Remove(Alert_Android.CurrentContext.ToString());
                             dialogs.Add(Alert_Android.CurrentContext.ToString(), dialog);
                             dialog.Show();
                         }

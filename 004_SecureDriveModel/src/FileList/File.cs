@@ -245,7 +245,7 @@ namespace SecureDrive.Model.FileList
                         rID = 2130837714;
                         break;
                     case FileSharingStatusEnum.UNCRYPTEDOK:
-                        rID = 2130837727;
+                        rID = 2130837729;
                         break;
                 }
             }
