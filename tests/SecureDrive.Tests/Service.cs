@@ -22,7 +22,7 @@ namespace SecureDrive.Tests
     /// </summary>
     public sealed class Service : IDisposable
     {
-        const string Accounts = @"[{ ""username"": ""mario"", ""password"": ""password1"", ""email"": ""mario@example.com"", ""quota"": 1000000,
+        public const string Accounts = @"[{ ""username"": ""mario"", ""password"": ""password1"", ""email"": ""mario@example.com"", ""quota"": 1000000,
             ""files"": { ""Documenti/"": """", ""Documenti/nota.txt"": ""nota"", ""benvenuto.txt"": ""ciao"" } }]";
 
         readonly WebApplication app;
@@ -31,9 +31,9 @@ namespace SecureDrive.Tests
         public readonly BLManager BL;
         public readonly Crypto Crypto = new Crypto();
 
-        public Service()
+        public Service(string accounts = Accounts)
         {
-            File.WriteAllText(Path.Combine(dir, "accounts.json"), Accounts);
+            File.WriteAllText(Path.Combine(dir, "accounts.json"), accounts);
             app = SecureDriveServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--accounts", Path.Combine(dir, "accounts.json"), "--Logging:LogLevel:Default=Warning" });
             app.StartAsync().Wait();
             Url = app.Urls.First() + "/";
