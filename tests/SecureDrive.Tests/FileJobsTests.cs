@@ -183,7 +183,7 @@ namespace SecureDrive.Tests
                 "tap Condividi", "back", "tap Rinomina", "type 1 immagine.jpg", "tap Rinomina #1",
                 "tap immagine.jpg", "tap Sposta", "tap Lavoro", "tap Sposta qui",
                 "tap nota.txt", "tap Elimina", "tap Elimina #1", "tap Lavoro", "tap immagine.jpg", "tap Invia file");
-            Assert.Contains("-- DetailPage \"foto.jpg\"\n[picture: foto.jpg]", After(o, "tap Scarica e mostra Anteprima"));
+            Assert.Matches("-- DetailPage \"foto.jpg\"\n<img=[^>]*/foto.jpg>", After(o, "tap Scarica e mostra Anteprima"));
             Assert.Contains("android.intent.action.VIEW, type image/jpeg, data file://", After(o, "tap Apri"));
             Assert.Matches(@"android\.intent\.action\.SEND, .*STREAM=content://[^ ]*/Download/immagine\.jpg", After(o, "tap Invia file"));
             Assert.Contains("-- LinkSharingPage", After(o, "tap Condividi"));

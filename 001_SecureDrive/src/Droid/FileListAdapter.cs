@@ -412,7 +412,7 @@ namespace SecureDrive.Droid
                             NotifyDataSetChanged();
 
                             var a = MainActivity.Instance;
-                            a.setVisibilityEmptyView(Resource.Id.empty_view_file_shared_folder);
+                            a.setVisibilityEmptyView(Resource.String.shares_empty_view);
                         });
                     }
                 });

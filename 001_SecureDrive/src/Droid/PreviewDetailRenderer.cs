@@ -207,7 +207,7 @@ namespace SecureDrive.Droid
 
                     if (saveFileResult.Result.Value)
                     {
-                        // Saves with the full path here; SavePdf passes only the file name.
+                        // Writes the preview cache at its full path under FilesDir, where the view reads it back.
                         if (!DependencyService.Get<ISaveFile>().SaveFile(saveFileResult.Data, filename))
                         {
                             Device.BeginInvokeOnMainThread(() =>
