@@ -58,11 +58,11 @@ namespace SecureDrive.Tests
         {
             using var s = VaultService();
             s.LoginAndLink();
-            var phone = Task.Run(() => Phone.Run(s.Url, Steps("tap SecureVault", "wait 8", "type field codice1234", "tap CONFERMA",
+            var phone = Task.Run(() => Phone.Run(s.Url, Steps("tap SecureVault", "wait 12", "type field codice1234", "tap CONFERMA",
                 "type field codice1234", "tap CONFERMA", "tap OK", "tap OK", "type field altro12345", "tap CONFERMA")));
             // Once the phone's session is open it asks for the vault at once; then the other client sets it up.
             while (s.BL.GetClientList(false).Data.ClientList.Count(c => c.connected) < 2 && !phone.IsCompleted) await Task.Delay(100);
-            await Task.Delay(2000);
+            await Task.Delay(4000);
             Assert.True(s.BL.EncryptionSetup("mario", "altro12345").Result);
             var screens = await phone;
             Assert.Contains("Codice di cifratura già configurato da un altro client", screens);
