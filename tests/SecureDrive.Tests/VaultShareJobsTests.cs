@@ -166,6 +166,7 @@ namespace SecureDrive.Tests
             s.BL.OperationList.DeleteElement("Documenti/vecchio.txt");
             s.BL.OperationList.ProcessQueue();
             Assert.Empty(s.BL.OperationList.Errors);
+            for (int i = 0; i < 50 && s.BL.GetListPublicShares().Data.Count(x => x.expired) < 2; i++) System.Threading.Thread.Sleep(200);
             var tomorrow = DateTime.Today.AddDays(1).ToString("dd/MM/yyyy");
 
             var screens = Phone.Run(s.Url, Steps("menu Condivisioni", "tap benvenuto.txt", "type date " + tomorrow, "type time 12:00", "tap Aggiorna",
