@@ -100,7 +100,7 @@ namespace SecureDrive
 
 				if (!DependencyService.Get<SecureDrive.IConnectionManager> ().DetectNetwork ())
 				{
-					await DisplayAlert ("Errore", "Connessione non disponibile", "OK");
+					DependencyService.Get<IAlert> ().ShowAlert ("Errore", "Connessione non disponibile", "OK");
 					imBusy = false;
 					return;
 				}
@@ -131,7 +131,7 @@ namespace SecureDrive
 								else
 									message = "Si è verificato un errore durante la creazione della cartella";
 
-								DisplayAlert ("Crea Cartella", message, "OK");
+								DependencyService.Get<IAlert> ().ShowAlert ("Crea Cartella", message, "OK");
 							});
 					}
 				});

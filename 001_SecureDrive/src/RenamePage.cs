@@ -215,7 +215,7 @@ namespace SecureDrive
 
 				if (!DependencyService.Get<SecureDrive.IConnectionManager> ().DetectNetwork ())
 				{
-					await DisplayAlert ("Errore", "Connessione non disponibile", "OK");
+					DependencyService.Get<IAlert> ().ShowAlert ("Errore", "Connessione non disponibile", "OK");
 					imBusy = false;
 					return;
 				}
@@ -257,7 +257,7 @@ namespace SecureDrive
 								else
 									message = "Si è verificato un errore durante la rinominazione";
 
-								DisplayAlert ("Rinomina", message, "OK"); 
+								DependencyService.Get<IAlert> ().ShowAlert ("Rinomina", message, "OK"); 
 							});
 					}
 				});

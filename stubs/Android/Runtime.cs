@@ -450,7 +450,7 @@ namespace Android.Runtime
                 {
                     if (Volatile.Read(ref asyncOperations) <= 0) return true;
                     quiet ??= DateTime.UtcNow;
-                    if (DateTime.UtcNow - quiet > TimeSpan.FromMilliseconds(300)) return true;
+                    if (DateTime.UtcNow - quiet > TimeSpan.FromMilliseconds(AndroidHost.Dialogs.Count > 0 ? 300 : 1500)) return true;
                 }
                 else quiet = null;
                 if (DateTime.UtcNow > end) return false;

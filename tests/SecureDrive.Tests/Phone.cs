@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 
 namespace SecureDrive.Tests
 {
@@ -19,7 +21,18 @@ namespace SecureDrive.Tests
         }
 
         /// <summary>The same on the phone storage at data, kept after the run (a next start of the app); fresh wipes it first.</summary>
-        public static string Run(string url, string data, bool fresh, params string[] commands)
+        public static string Run(string url, string data, bool fresh, params string[] commands) => Run(url, data, fresh, commands, null, null, new string[0]);
+
+        /// <summary>On fresh storage: the person does the first commands, and once the screen shows `shown` waits while
+        /// `meanwhile` runs (another client acts), then does the rest.</summary>
+        public static string Run(string url, string[] first, string shown, Action meanwhile, params string[] rest)
+        {
+            var data = Directory.CreateTempSubdirectory("sdphone").FullName;
+            try { return Run(url, data, true, first, shown, meanwhile, rest); }
+            finally { Directory.Delete(data, true); }
+        }
+
+        static string Run(string url, string data, bool fresh, string[] first, string shown, Action meanwhile, string[] rest)
         {
             var tfm = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var repo = tfm.Parent.Parent.Parent.Parent.Parent.FullName;
@@ -29,11 +42,18 @@ namespace SecureDrive.Tests
             start.Environment["SECUREDRIVE_URL"] = url;
             using var device = Process.Start(start);
             var error = device.StandardError.ReadToEndAsync();
-            device.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+            var output = new StringBuilder();
+            var seen = new ManualResetEventSlim(shown == null);
+            device.OutputDataReceived += (s, e) => { if (e.Data == null) return; lock (output) output.Append(e.Data).Append('\n'); if (shown != null && e.Data.Contains(shown)) seen.Set(); };
+            device.BeginOutputReadLine();
+            device.StandardInput.Write(string.Join("\n", first) + "\n");
+            device.StandardInput.Flush();
+            if (seen.Wait(120000)) meanwhile?.Invoke();
+            device.StandardInput.Write(string.Join("\n", rest) + "\nquit\n");
             device.StandardInput.Close();
-            var output = device.StandardOutput.ReadToEndAsync();
-            if (!device.WaitForExit(180000)) { device.Kill(true); throw new TimeoutException("the device did not finish:\n" + output.Result); }
-            return output.Result + error.Result;
+            if (!device.WaitForExit(180000)) { device.Kill(true); throw new TimeoutException("the device did not finish:\n" + output); }
+            device.WaitForExit();
+            lock (output) return output + error.Result;
         }
     }
 }

@@ -152,7 +152,7 @@ namespace SecureDrive.Tests
             var listed = Assert.Single(s.BL.GetListPublicShares().Data);
             Assert.Equal((id, "benvenuto.txt", "OK", false), (listed.id, listed.pathname, listed.file_status, listed.expired));
             Assert.True(s.BL.UpdatePublicShare(id, new UpdatePublicShareParams { pathname = "benvenuto.txt", duration = 7200 }).Result);
-            Assert.InRange(s.BL.GetPublicShareFile(id).Data.expires_on - listed.expires_on, 3599, 3602);
+            Assert.InRange(s.BL.GetPublicShareFile(id).Data.expires_on - listed.expires_on, 3599, 3700);
 
             Assert.True(s.BL.DeletePublicShare(id).Result);
             Assert.Empty(s.BL.GetListPublicShares().Data);

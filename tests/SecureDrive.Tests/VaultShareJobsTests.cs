@@ -54,17 +54,13 @@ namespace SecureDrive.Tests
 
         /// <summary>Keys set by another client while the phone asks the new code: the 412 leads to RequestPassphrase.</summary>
         [Fact]
-        public async Task CodeSetMeanwhileByAnotherClientIsAskedInstead()
+        public void CodeSetMeanwhileByAnotherClientIsAskedInstead()
         {
             using var s = VaultService();
             s.LoginAndLink();
-            var phone = Task.Run(() => Phone.Run(s.Url, Steps("tap SecureVault", "wait 12", "type field codice1234", "tap CONFERMA",
-                "type field codice1234", "tap CONFERMA", "tap OK", "tap OK", "type field altro12345", "tap CONFERMA")));
-            // Once the phone's session is open it asks for the vault at once; then the other client sets it up.
-            while (s.BL.GetClientList(false).Data.ClientList.Count(c => c.connected) < 2 && !phone.IsCompleted) await Task.Delay(100);
-            await Task.Delay(4000);
-            Assert.True(s.BL.EncryptionSetup("mario", "altro12345").Result);
-            var screens = await phone;
+            // The phone asks for a new code; meanwhile the other client sets the vault up.
+            var screens = Phone.Run(s.Url, Steps("tap SecureVault"), "-- SetPassphrase", () => Assert.True(s.BL.EncryptionSetup("mario", "altro12345").Result),
+                "type field codice1234", "tap CONFERMA", "type field codice1234", "tap CONFERMA", "tap OK", "tap OK", "type field altro12345", "tap CONFERMA");
             Assert.Contains("Codice di cifratura già configurato da un altro client", screens);
             Assert.Contains("-- RequestPassphrase", After(screens, "tap OK"));
             Assert.Contains("> SecureVault [ivFileIcon=ic_back]", After(screens, "tap CONFERMA"));
