@@ -11,11 +11,11 @@
 //           posted work until nothing is pending or running (false on timeout; an exception thrown by the app
 //           comes out of it, as a crash would).
 //   Screen  InBackground (after Home, until Open or a start), CurrentActivity, Activities, ContentView(activity), TopPage(activity) (top modal or root Forms
-//           page), CurrentPage (the page on screen), Renderer(element) (the native view of an element with an
+//           page), Renderer(element) (the native view of an element with an
 //           exported renderer), CellView(cell), Children(view), Rows(list), Header(list, position),
 //           IdName(view), ClassName(view), Text(view), ImageName(view), Clickable(view), ActionBarUp(activity), ActionBarHidden(activity), OptionsMenu(),
 //           ActionMode, PopupMenu, Items(menu), Title(item), Dialogs, DialogTitle/DialogMessage/DialogButtons/
-//           DialogItems/DialogView(dialog), Notifications, ClipboardText, ForeignIntent(activity) (the intent an
+//           DialogItems/DialogView(dialog), Notifications, ForeignIntent(activity) (the intent an
 //           other app's screen shows), Describe(intent | notification), TakeEvents() (toasts, other apps opened,
 //           notifications since the last call). A FrameLayout's children are stacked: the last is on top.
 //   Input   Tap(view), TapRow(list, position), Type(view, text), TapMenuItem(item), TapUp(),
@@ -272,12 +272,10 @@ namespace Android.Runtime
         public static View ContentView(Activity activity) => activity.ContentView;
         public static Intent ForeignIntent(Activity activity) => (activity as OtherAppActivity)?.Intent;
         public static Page TopPage(Activity activity) => (activity as FormsApplicationActivity)?.Platform?.TopPage;
-        public static Page CurrentPage => (Top as FormsApplicationActivity)?.Platform?.LeafPage;
         public static View Renderer(Element element) => Stack.OfType<FormsApplicationActivity>().Select(a => a.Platform?.RendererOf(element)).FirstOrDefault(r => r != null);
         public static View CellView(Cell cell) => (Top as FormsApplicationActivity)?.Platform?.CellView(cell);
         public static bool ActionBarHidden(Activity activity) => activity.HostActionBar.Hidden;
         public static bool ActionBarUp(Activity activity) => activity.HostActionBar.HomeAsUp || (activity as FormsApplicationActivity)?.Platform?.CanGoBack == true;
-        public static string ClipboardText => Clipboard.PrimaryClip?.Text;
         public static IReadOnlyDictionary<int, Notification> Notifications { get { lock (Shown) return new Dictionary<int, Notification>(Shown); } }
 
         public static IReadOnlyList<View> Children(View view) => (view as ViewGroup)?.ChildList.ToList() ?? new List<View>();
