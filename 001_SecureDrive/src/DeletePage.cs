@@ -115,7 +115,7 @@ namespace SecureDrive
                 var connmgr = DependencyService.Get<IConnectionManager>();
                 if (!connmgr.DetectNetwork())
                 {
-                    await DisplayAlert("Errore", "Connessione non disponibile", "OK");
+                    DependencyService.Get<IAlert>().ShowAlert("Errore", "Connessione non disponibile", "OK");
                     imBusy = false;
                     return;
                 }
@@ -164,7 +164,7 @@ namespace SecureDrive
                                 message = "Si è verificato un errore durante la cancellazione";
                             }
 
-                            DisplayAlert("Delete", message, "OK");
+                            DependencyService.Get<IAlert>().ShowAlert("Delete", message, "OK");
                         });
                     }
                 });
@@ -178,7 +178,7 @@ namespace SecureDrive
                 var connmgr = DependencyService.Get<IConnectionManager>();
                 if (!connmgr.DetectNetwork())
                 {
-                    await DisplayAlert("Errore", "Connessione non disponibile", "OK");
+                    DependencyService.Get<IAlert>().ShowAlert("Errore", "Connessione non disponibile", "OK");
                     imBusy = false;
                     return;
                 }
@@ -220,7 +220,7 @@ namespace SecureDrive
                                 message = "Si è verificato un errore durante la cancellazione";
                             }
 
-                            DisplayAlert("Delete", message, "OK");
+                            DependencyService.Get<IAlert>().ShowAlert("Delete", message, "OK");
                         });
                     }
                 });

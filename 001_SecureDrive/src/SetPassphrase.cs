@@ -118,7 +118,6 @@ namespace SecureDrive
 
 			this.imBusy = true;
 
-			// The length check on Text assumes the entry never returns null.
 			if (this.passphrase.Text.Length > 0)
 			{
 				if (this.retype)

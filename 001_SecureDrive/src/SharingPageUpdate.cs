@@ -719,12 +719,10 @@ namespace SecureDrive
                             this.DismissPopup(LoadDownload);
 
                             this.Navigation.PopAsync();
-                        });
 
-                        // The message goes out after the page pop has been queued. Subscribers
-                        // hear of the cancellation even though the pop runs later on the main
-                        // thread.
-                        MessagingCenter.Send<SharingPageUpdate>(this, "CancelSharing");
+                            // Sent on the main thread, after the pop, as SharingPageDetail does.
+                            MessagingCenter.Send<SharingPageUpdate>(this, "CancelSharing");
+                        });
                     }
                     else
                     {

@@ -162,7 +162,9 @@ namespace Android.Widget
 
         internal ListView(Context context) : base(context) { }
 
-        public IListAdapter Adapter { get; set; }
+        IListAdapter adapter;
+        // A new adapter starts with no recycled rows, as on Android.
+        public IListAdapter Adapter { get => adapter; set { adapter = value; rows = new List<View>(); } }
         public int DividerHeight { get; set; }
 
         IReadOnlyList<View> IRowSource.Rows() { rows = Build(Adapter, rows, this); return rows; }
@@ -276,7 +278,9 @@ namespace com.refractored.components.stickylistheaders
 
         internal StickyListHeadersListView(Context context) : base(context) { }
 
-        public IStickyListHeadersAdapter Adapter { get; set; }
+        IStickyListHeadersAdapter adapter;
+        // A new adapter starts with no recycled rows or headers, as on Android.
+        public IStickyListHeadersAdapter Adapter { get => adapter; set { adapter = value; rows = new List<View>(); headers.Clear(); } }
         public ChoiceMode ChoiceMode { get; set; }
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 

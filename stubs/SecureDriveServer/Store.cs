@@ -110,6 +110,7 @@ public class Store
             };
             foreach (var f in s.Files ?? [])
                 acc.Files[f.Key] = NewEntry(f.Key.EndsWith('/') ? [] : Encoding.UTF8.GetBytes(f.Value ?? ""));
+            acc.Files.TryAdd("SecureVault/", NewEntry([])); // the service gives every account its SecureVault folder
             store.Accounts.Add(acc);
         }
         return store;

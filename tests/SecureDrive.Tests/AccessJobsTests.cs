@@ -76,7 +76,7 @@ namespace SecureDrive.Tests
             var next = Phone.Run(s.Url, data, false, Steps(Pin("1111"), "tap OK", Pin("1234")));
             Assert.StartsWith("== RequestPINActivity", next.Split('\n')[1]);
             Assert.Contains("PIN errato. Tentativo n.1 di 3.", After(next, "tap CONFERMA", 1));
-            Assert.Contains("> benvenuto.txt", After(next, "tap CONFERMA"));
+            Assert.Contains("> Documenti | ", After(next, "tap CONFERMA"));
             Assert.True(Device(s).last_login > linked);
 
             var forgot = Phone.Run(s.Url, data, false, Steps(Pin("1111"), "tap OK", Pin("2222"), "tap OK", Pin("3333")));
@@ -94,7 +94,7 @@ namespace SecureDrive.Tests
                 "menu Impostazioni", "tap Client autorizzati", "tap IconMenuClient", "menu Scollega", "back", "back", "tap Documenti", "tap OK", Pin("1234")));
             Assert.DoesNotContain("!! ", screens);
             Assert.Contains("-- RequestPINPage", After(screens, "open"));
-            Assert.Contains("> benvenuto.txt", After(screens, "tap CONFERMA", 3));
+            Assert.Contains("> Documenti | ", After(screens, "tap CONFERMA", 3));
             Assert.Contains("Non sei più autorizzato. Ora verrai rimandato alla login", After(screens, "tap Documenti"));
             var login = After(screens, "tap CONFERMA");
             Assert.StartsWith("== LoginActivity", login);
@@ -106,9 +106,12 @@ namespace SecureDrive.Tests
         {
             using var s = new Service();
             var data = Data();
-            Phone.Run(s.Url, data, true, Remembered);
-            var old = Device(s).id;
-            Assert.True(s.BL.UnlinkClient(old).Result);
+            int old = 0;
+            // Unlinked while the phone shows its settings: its client list comes back empty.
+            var settings = Phone.Run(s.Url, data, true, Steps(Remembered, "menu Impostazioni"), "-- SettingPage", () => Assert.True(s.BL.UnlinkClient(old = Device(s).id).Result),
+                new[] { "tap Client autorizzati" });
+            Assert.DoesNotContain("!! ", settings);
+            Assert.EndsWith("-- ClientListPage \"Client autorizzati\"", After(settings, "tap Client autorizzati"));
 
             var screens = Phone.Run(s.Url, data, false, Steps(Pin("1234"), "tap OK", Mario, "tap ACCEDI"));
             Directory.Delete(data, true);
@@ -157,11 +160,12 @@ namespace SecureDrive.Tests
         [Fact]
         public void MySecureDriveShowsTheAccountUsageAndLastModification()
         {
-            using var s = new Service();
+            // A new account, with no files of its own.
+            using var s = new Service(@"[{ ""username"": ""mario"", ""password"": ""password1"", ""email"": ""mario@example.com"", ""quota"": 1000000 }]");
             var page = After(Phone.Run(s.Url, Steps(Mario, "tap ACCEDI", "menu My SecureDrive")), "menu My SecureDrive");
             Assert.Contains("-- MySecureDrivePage", page);
             Assert.Contains("Account: mario@example.com", page);
-            Assert.Matches(@"Spazio utilizzato: 0 MB di 0[.,]95 MB \(0[.,]00%\)", page);
+            Assert.Matches(@"Spazio utilizzato: 0 MB di 0[.,]95 MB \(0%\)", page);
             Assert.Contains("Ultima modifica: ", page);
         }
 
@@ -169,14 +173,14 @@ namespace SecureDrive.Tests
         public void QueuedOperationsRunInTheBackgroundServiceAndTheListRefreshes()
         {
             using var s = new Service();
-            var screens = Phone.Run(s.Url, Steps(Mario, "tap ACCEDI", "tap benvenuto.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina"));
+            var screens = Phone.Run(s.Url, Steps(Mario, "tap ACCEDI", "tap Documenti", "tap benvenuto.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina"));
             var done = After(screens, "tap Rinomina");
             Assert.Contains("* Notification: SecureDrive: Operazioni in corso...", done);
             Assert.Contains("> saluti.txt", done);
             Assert.Contains("- Ultima modifica", done);
             Assert.DoesNotContain("notification 64", done);
             s.BL.Login(new LoginParams { Username = "mario", Password = "password1" });
-            Assert.Contains("saluti.txt", s.Keys());
+            Assert.Contains("Documenti/saluti.txt", s.Keys());
         }
     }
 }

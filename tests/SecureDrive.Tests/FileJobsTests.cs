@@ -64,14 +64,14 @@ namespace SecureDrive.Tests
             var o = Phone(Login, "tap Documenti", "type Cerca nota", "type Cerca zzz", "back");
             var root = After(o, "tap ACCEDI");
             Assert.Contains("- Ultima modifica: ", root);
-            Assert.Contains("-- CARTELLE --\n> Documenti | Modificato: ", root);
-            Assert.Contains("-- FILE --\n> benvenuto.txt | Modificato: ", root);
-            Assert.Contains("> nota.txt", After(o, "tap Documenti"));
+            Assert.Contains("-- CARTELLE --\n> SecureVault | Modificato: ", root);
+            Assert.Contains("> Documenti | Modificato: ", root);
+            Assert.Contains("-- FILE --\n> benvenuto.txt | Modificato: ", After(o, "tap Documenti"));
             Assert.Contains("> nota.txt", After(o, "type Cerca nota"));
             var none = After(o, "type Cerca zzz");
             Assert.Contains("Nessun file trovato", none);
             Assert.DoesNotContain("> nota.txt", none);
-            Assert.Contains("> benvenuto.txt", After(o, "back"));
+            Assert.Contains("> Documenti | ", After(o, "back"));
         }
 
         [Fact]
@@ -117,7 +117,7 @@ namespace SecureDrive.Tests
             var o = Phone("back", "share " + Local("relazione.pdf", "pdf"), Login, "tap Documenti",
                 "back", "share " + Local("foto.jpg", "jpeg") + " " + Local("schema.png", "png"), "type Password password1", "tap ACCEDI", "tap Documenti");
             Assert.Contains("-- FolderPage \"Carica\"\n> Documenti", After(o, "tap ACCEDI"));
-            Assert.Equal(new[] { "Documenti/", "Documenti/foto.jpg", "Documenti/nota.txt", "Documenti/relazione.pdf", "Documenti/schema.png", "benvenuto.txt" }, Keys());
+            Assert.Equal(new[] { "Documenti/", "Documenti/benvenuto.txt", "Documenti/foto.jpg", "Documenti/nota.txt", "Documenti/relazione.pdf", "Documenti/schema.png", "SecureVault/" }, Keys());
             Assert.Equal("png", Text("Documenti/schema.png"));
         }
 
@@ -129,21 +129,21 @@ namespace SecureDrive.Tests
                 "tap Nuova cartella", "type 1 Lavoro", "tap Salva #1");
             Assert.Contains("> Lavoro | Modificato: ", After(o, "tap Salva"));
             Assert.Contains("La cartella è già esistente", After(o, "tap Salva #1"));
-            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/nota.txt", "benvenuto.txt" }, Keys());
+            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/benvenuto.txt", "Documenti/nota.txt", "SecureVault/" }, Keys());
         }
 
         [Fact]
         public void RenameFromTheRowMenuRenamesAFileAndAFolderAndRefusesAnExistingName()
         {
             var o = Phone(Login,
-                "tap benvenuto.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina",
                 "tap Documenti ivFlip", "menu Rinomina", "tap Rinomina #1", "tap OK",
-                "tap Documenti ivFlip", "menu Rinomina", "type 1 Lavoro", "tap Rinomina");
+                "tap Documenti ivFlip", "menu Rinomina", "type 1 Lavoro", "tap Rinomina",
+                "tap Lavoro", "tap benvenuto.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina");
             Assert.Contains("La cartella è già esistente", After(o, "tap Rinomina #1"));
             var end = After(o, "tap Rinomina");
-            Assert.Contains("> Lavoro | ", end);
+            Assert.Contains("> Lavoro [ivFileIcon=ic_back]", end);
             Assert.Contains("> saluti.txt | ", end);
-            Assert.Equal(new[] { "Lavoro/", "Lavoro/nota.txt", "saluti.txt" }, Keys());
+            Assert.Equal(new[] { "Lavoro/", "Lavoro/nota.txt", "Lavoro/saluti.txt", "SecureVault/" }, Keys());
         }
 
         [Fact]
@@ -157,20 +157,19 @@ namespace SecureDrive.Tests
             var lavoro = After(o, "tap Lavoro");
             Assert.Contains("> Archivio | ", lavoro);
             Assert.Contains("> nota.txt | ", lavoro);
-            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/Lavoro/Archivio/", "Documenti/Lavoro/Vecchi/", "Documenti/Lavoro/nota.txt", "benvenuto.txt" }, Keys());
+            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/Lavoro/Archivio/", "Documenti/Lavoro/Vecchi/", "Documenti/Lavoro/nota.txt", "Documenti/benvenuto.txt", "SecureVault/" }, Keys());
         }
 
         [Fact]
         public void DeleteFromTheRowMenuAndOfASelectionRemovesTheItems()
         {
-            var o = Phone(Login,
+            var o = Phone(Login, "tap Documenti",
                 "tap benvenuto.txt ivFlip", "menu Elimina", "tap Annulla", "tap benvenuto.txt ivFlip", "menu Elimina", "tap Elimina",
-                "tap Documenti", "tap Nuova cartella", "type 1 Vecchi", "tap Salva",
-                "tap Vecchi ivFileIcon", "tap nota.txt ivFileIcon", "menu Elimina", "tap Elimina #1");
+                "tap Nuova cartella", "type 1 Vecchi", "tap Salva", "back", "tap Documenti ivFileIcon", "menu Elimina", "tap Elimina #1");
             Assert.Contains("Sei sicuro di voler eliminare gli elementi selezionati?", After(o, "menu Elimina"));
             Assert.DoesNotContain("benvenuto.txt", After(o, "tap Elimina"));
-            Assert.Contains("La cartella è vuota", After(o, "tap Elimina #1"));
-            Assert.Equal(new[] { "Documenti/" }, Keys());
+            Assert.DoesNotContain("> Documenti", After(o, "tap Elimina #1"));
+            Assert.Equal(new[] { "SecureVault/" }, Keys());
         }
 
         [Fact]
@@ -188,7 +187,7 @@ namespace SecureDrive.Tests
             Assert.Matches(@"android\.intent\.action\.SEND, .*STREAM=content://[^ ]*/Download/immagine\.jpg", After(o, "tap Invia file"));
             Assert.Contains("-- LinkSharingPage", After(o, "tap Condividi"));
             Assert.Contains("> immagine.jpg | ", After(o, "tap Rinomina #1"));
-            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/Lavoro/immagine.jpg", "benvenuto.txt" }, Keys());
+            Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/Lavoro/immagine.jpg", "Documenti/benvenuto.txt", "SecureVault/" }, Keys());
         }
 
         [Fact]

@@ -32,7 +32,8 @@ namespace SecureDrive.Tests
             finally { Directory.Delete(data, true); }
         }
 
-        static string Run(string url, string data, bool fresh, string[] first, string shown, Action meanwhile, string[] rest)
+        /// <summary>The same on the phone storage at data (kept after the run).</summary>
+        public static string Run(string url, string data, bool fresh, string[] first, string shown, Action meanwhile, string[] rest)
         {
             var tfm = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var repo = tfm.Parent.Parent.Parent.Parent.Parent.FullName;

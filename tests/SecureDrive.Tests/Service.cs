@@ -23,7 +23,7 @@ namespace SecureDrive.Tests
     public sealed class Service : IDisposable
     {
         public const string Accounts = @"[{ ""username"": ""mario"", ""password"": ""password1"", ""email"": ""mario@example.com"", ""quota"": 1000000,
-            ""files"": { ""Documenti/"": """", ""Documenti/nota.txt"": ""nota"", ""benvenuto.txt"": ""ciao"" } }]";
+            ""files"": { ""Documenti/"": """", ""Documenti/benvenuto.txt"": ""ciao"", ""Documenti/nota.txt"": ""nota"" } }]";
 
         readonly WebApplication app;
         readonly string dir = Directory.CreateTempSubdirectory("sdtest").FullName;

@@ -12,9 +12,6 @@ namespace SecureDrive.Tests
     /// <summary>The SecureVault and share-link jobs on the phone, against the service stand-in.</summary>
     public class VaultShareJobsTests
     {
-        // The service provides each account's SecureVault/ folder.
-        static Service VaultService() => new Service(Service.Accounts.Replace(@"""Documenti/"": """",", @"""SecureVault/"": """", ""Documenti/"": """","));
-
         static readonly string[] Login = { "type Username mario", "type Password password1", "tap ACCEDI" };
         static string[] Steps(params string[] steps) => Login.Concat(steps).ToArray();
 
@@ -37,7 +34,7 @@ namespace SecureDrive.Tests
         [Fact]
         public void FirstOpenOfTheVaultSetsTheCodeTwiceAndOpensIt()
         {
-            using var s = VaultService();
+            using var s = new Service();
             var screens = Phone.Run(s.Url, Steps("tap SecureVault", "tap CONFERMA", "tap OK", "type field corto", "tap CONFERMA", "tap OK",
                 "type field codice1234", "tap CONFERMA", "type field codice9999", "tap CONFERMA", "tap OK", "type field codice1234", "tap CONFERMA"));
             Assert.DoesNotContain("!! ", screens);
@@ -56,7 +53,7 @@ namespace SecureDrive.Tests
         [Fact]
         public void CodeSetMeanwhileByAnotherClientIsAskedInstead()
         {
-            using var s = VaultService();
+            using var s = new Service();
             s.LoginAndLink();
             // The phone asks for a new code; meanwhile the other client sets the vault up.
             var screens = Phone.Run(s.Url, Steps("tap SecureVault"), "-- SetPassphrase", () => Assert.True(s.BL.EncryptionSetup("mario", "altro12345").Result),
@@ -69,7 +66,7 @@ namespace SecureDrive.Tests
         [Fact]
         public void VaultFileUploadedIsStoredEncryptedAndComesBackAsTheOriginal()
         {
-            using var s = VaultService();
+            using var s = new Service();
             VaultByAnotherClient(s, "codice1234");
             var data = Directory.CreateTempSubdirectory("sdphone").FullName;
             try
@@ -97,7 +94,7 @@ namespace SecureDrive.Tests
         [Fact]
         public void VaultSettingsChangeTheCodeAndTheFilesStillDecrypt()
         {
-            using var s = VaultService();
+            using var s = new Service();
             var plain = Encoding.UTF8.GetBytes("contenuto riservato");
             VaultByAnotherClient(s, "codice1234", "SecureVault/segreto.txt", plain);
             var screens = Phone.Run(s.Url, Steps(OpenVault("codice1234").Concat(new[] { "tap segreto.txt", "tap SecureVault", "tap Modifica Password",
@@ -117,8 +114,9 @@ namespace SecureDrive.Tests
         [Fact]
         public void VaultFileIsSharedWithPasswordAndMailedAfterTheChecks()
         {
-            using var s = VaultService();
-            VaultByAnotherClient(s, "codice1234", "SecureVault/segreto.txt", Encoding.UTF8.GetBytes("contenuto riservato"));
+            using var s = new Service();
+            var plain = Encoding.UTF8.GetBytes("contenuto riservato");
+            VaultByAnotherClient(s, "codice1234", "SecureVault/segreto.txt", plain);
             var tomorrow = DateTime.Today.AddDays(1).ToString("dd/MM/yyyy");
             var log = new StringWriter();
             var stdout = Console.Out;
@@ -144,6 +142,10 @@ namespace SecureDrive.Tests
             var share = Assert.Single(s.BL.GetListPublicShares().Data);
             Assert.Equal("SecureVault/segreto.txt", share.pathname);
             Assert.Contains("MAIL to anna@example.com, luca@example.com: Ecco il file " + s.Url + "app/#/public/" + share.id, log.ToString());
+            // The share carries the file key wrapped under its password.
+            var passKey = s.Crypto.Pbkdf2("chiave99", Convert.ToBase64String(s.Crypto.HashBytes(Encoding.UTF8.GetBytes("chiave99"))));
+            var dek = s.Crypto.Decrypt(Convert.FromBase64String(s.BL.GetPublicShareEntity(share.id).Data.shared_enc_dek), passKey);
+            Assert.Equal(plain, s.Crypto.Decrypt(s.BL.GetDownloadToken("SecureVault/segreto.txt").Data.file, dek));
         }
         /// <summary>Another client shares: active, expired (a one-second share, the honest way to an old one) and of a file deleted since.</summary>
         [Fact]
@@ -155,7 +157,7 @@ namespace SecureDrive.Tests
             s.BL.OperationList.ProcessQueue();
             string Share(string key, long duration) => s.BL.CreateAndShareFile(new CreatePublicShareParams { pathname = key, duration = duration },
                 new ShareMailParams { recipients = new List<string>() }).Data.shareid;
-            var active = Share("benvenuto.txt", 3600);
+            var active = Share("Documenti/benvenuto.txt", 3600);
             var expired = Share("Documenti/nota.txt", 1);
             Share("Documenti/altro.txt", 1);
             Share("Documenti/vecchio.txt", 3600);
@@ -165,14 +167,16 @@ namespace SecureDrive.Tests
             for (int i = 0; i < 50 && s.BL.GetListPublicShares().Data.Count(x => x.expired) < 2; i++) System.Threading.Thread.Sleep(200);
             var tomorrow = DateTime.Today.AddDays(1).ToString("dd/MM/yyyy");
 
-            var screens = Phone.Run(s.Url, Steps("menu Condivisioni", "tap benvenuto.txt", "type date " + tomorrow, "type time 12:00", "tap Aggiorna",
+            var screens = Phone.Run(s.Url, Steps("menu Condivisioni", "tap benvenuto.txt ivFlip", "menu Dettagli", "back", "tap benvenuto.txt", "type date " + tomorrow, "type time 12:00", "tap Aggiorna",
                 "tap Copia link condivisione", "tap OK", "tap Annulla condivisione", "tap nota.txt", "tap Rinnova condivisione",
                 "tap altro.txt ivFlip", "menu Rinnova condivisione", "tap vecchio.txt ivFlip", "menu Elimina condivisione",
                 "tap nota.txt ivFlip", "menu Copia link condivisione", "tap OK"));
             Assert.DoesNotContain("!! ", screens);
             var view = After(screens, "menu Condivisioni");
-            foreach (var state in new[] { "benvenuto.txt .*ivFileIcon=valido", "nota.txt .*ivFileIcon=cond_scaduta", "altro.txt .*ivFileIcon=cond_scaduta", "vecchio.txt .*ivFileIcon=eliminato" })
+            foreach (var state in new[] { "benvenuto.txt .*<ivFileIcon=valido>", "nota.txt .*<ivFileIcon=cond_scaduta>", "altro.txt .*<ivFileIcon=cond_scaduta>", "vecchio.txt .*<ivFileIcon=eliminato>" })
                 Assert.Matches(state, view.Substring(0, view.IndexOf("> tap")));
+            Assert.Contains("-- DetailPage \"benvenuto.txt\"", After(screens, "menu Dettagli"));
+            Assert.StartsWith("> back\n== MainActivity: Condivisioni", After(screens, "back"));
             Assert.Matches("Il file è condiviso fino alle ore 1[12]:[0-5][0-9] del " + tomorrow, After(screens, "tap Aggiorna"));
             Assert.Contains("* Clipboard: " + s.BL.BaseURL + "app/#/public/" + active, After(screens, "tap Copia link condivisione"));
             Assert.Contains("Condivisione scaduta (o annullata)", After(screens, "tap nota.txt"));

@@ -27,8 +27,8 @@ namespace SecureDrive.Droid
             menu.Add(0, Resource.Id.action_multiselect_delete, 1, Resource.String.action_multiselect_delete).SetIcon(Resource.Drawable.delete).SetShowAsAction(ShowAsAction.Always);
             menu.Add(0, Resource.Id.action_multiselect_move, 2, Resource.String.action_multiselect_move).SetIcon(Resource.Drawable.move).SetShowAsAction(ShowAsAction.Always);
 
-            // E-mail is hidden once any selected item is a folder. Visibility is set only at
-            // creation, because OnPrepareActionMode makes no change.
+            // E-mail is hidden once any selected item is a folder; FileListAdapter.SetActionMode
+            // sets it again as the selection changes.
             if(((MainActivity)owner).FileListAdapter.FileListResult.files_list.Where(item => item.IsFolder() && item.isSelected()).Count() == 0)
             {
                 menu.FindItem(Resource.Id.action_multiselect_email).SetVisible(true);

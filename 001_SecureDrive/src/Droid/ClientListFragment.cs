@@ -42,6 +42,9 @@ namespace SecureDrive.Droid
             List<Client_List> clientList = null;
             List<ConnectedClient> sessionList = null;
             ListView clientSessionList = null;
+            // A failed call leaves no adapter: the list stays empty.
+            MainActivity.Instance.ClientListAdapter = null;
+            MainActivity.Instance.SessionListAdapter = null;
 
 
             await Task.Run(() => {
@@ -77,15 +80,13 @@ namespace SecureDrive.Droid
 
             });
 
-            // If the call failed or had no result, the adapter is never created, and this line
-            // throws on a first load.
             if (MainActivity.Instance.isClientList)
             {
-                MainActivity.Instance.ClientListAdapter.NotifyDataSetChanged();
+                MainActivity.Instance.ClientListAdapter?.NotifyDataSetChanged();
                 clientSessionList.Adapter = MainActivity.Instance.ClientListAdapter;
             } else
             {
-                MainActivity.Instance.SessionListAdapter.NotifyDataSetChanged();
+                MainActivity.Instance.SessionListAdapter?.NotifyDataSetChanged();
                 clientSessionList.Adapter = MainActivity.Instance.SessionListAdapter;
             }
 

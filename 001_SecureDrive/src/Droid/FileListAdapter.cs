@@ -373,6 +373,12 @@ namespace SecureDrive.Droid
                                 EventDelegate.SpostaButtonClick(holder.file);
                                 break;
 
+                            // POPUP FILE SHARED - DETTAGLI
+                            case Resource.Id.popup_menu_file_rename_details:
+                                EventDelegate.ActionBarComplete = false;
+                                App.CurrentPage = App.CurrentPageEnum.Dettagli;
+                                EventDelegate.OpenDetailPage(holder.file, EventDelegate);
+                                break;
                             // POPUP FILE SHARED - DELETE
                             case Resource.Id.popup_menu_file_sharing_delete:
                                 DeleteSharing(holder.file);
