@@ -90,15 +90,22 @@ namespace SecureDrive.Tests
         public void ComingBackAsksThePinAndALostSessionGoesBackToLogin()
         {
             using var s = new Service();
-            var screens = Phone.Run(s.Url, Steps(Remembered, "home", "open", Pin("1234"),
-                "menu Impostazioni", "tap Client autorizzati", "tap IconMenuClient", "menu Scollega", "back", "back", "tap Documenti", "tap OK", Pin("1234")));
+            var local = Path.Combine(Data(), "dopo.txt");
+            File.WriteAllText(local, "dopo");
+            // Back over the detail page that was open when the app came back, then an upload into the folder shown.
+            var screens = Phone.Run(s.Url, Steps("push " + local, Remembered, "tap Documenti", "tap nota.txt", "home", "open", Pin("1234"),
+                "back", "tap Carica file", "tap Download", "tap dopo.txt", "menu Impostazioni", "tap Client autorizzati", "tap IconMenuClient", "menu Scollega", "back", "back", "tap Documenti", "tap OK", Pin("1234")));
             Assert.DoesNotContain("!! ", screens);
             Assert.Contains("-- RequestPINPage", After(screens, "open"));
-            Assert.Contains("> Documenti | ", After(screens, "tap CONFERMA", 3));
+            Assert.Contains("-- DetailPage \"nota.txt\"", After(screens, "tap CONFERMA", 3));
+            Assert.Contains("menu: Cerca | ", After(screens, "back", 1));
             Assert.Contains("Non sei più autorizzato. Ora verrai rimandato alla login", After(screens, "tap Documenti"));
             var login = After(screens, "tap CONFERMA");
             Assert.StartsWith("== LoginActivity", login);
             Assert.Contains("Il tuo dispositivo non è più autorizzato. Rifai la login", login);
+            Directory.Delete(Path.GetDirectoryName(local), true);
+            s.LoginAndLink();
+            Assert.Contains("Documenti/dopo.txt", s.Keys());
         }
 
         [Fact]

@@ -374,11 +374,13 @@ namespace SecureDrive.Droid
                         {
                             EventDelegate.ActionBarComplete = true;
                         }
+                        // Only a back press that reaches the file list itself leaves its folder or its filter.
+                        var onFileList = App.CurrentPage == App.CurrentPageEnum.FilePage && FilePageRenderer.Page.Navigation.NavigationStack.Count <= 1;
                         if (FolderLevel != null && FolderLevel.Length > 0)
                         {
                             var newFolderLevel = String.Empty;
                             var splittedFolderLevel = FolderLevel.Split('/');
-                            if (ShowAllFiles && App.CurrentPage == App.CurrentPageEnum.FilePage)
+                            if (ShowAllFiles && onFileList)
                             {
                                 // Drops the last path segment and its separator, using the
                                 // second-to-last split element, so FolderLevel is expected to end
@@ -393,7 +395,7 @@ namespace SecureDrive.Droid
                         Instance.InvalidateOptionsMenu(); // figlio fixa il menu. chiama onPrepareOptionsMenu
                         // In the filtered view, back first returns to the full listing instead of
                         // leaving the page.
-                        if (!ShowAllFiles && App.CurrentPage == App.CurrentPageEnum.FilePage)
+                        if (!ShowAllFiles && onFileList)
                         {
                             ShowAllFiles = true;
                             Device.BeginInvokeOnMainThread(() =>
