@@ -58,7 +58,7 @@ namespace SecureDrive
 				IsEnabled = true,
 				VerticalOptions = LayoutOptions.Center
 			};
-			switchPassword.IsToggled = false;
+			switchPIN.IsToggled = false;
 			switchPIN.Toggled += OnPinChanged;
 
 			var LayoutSwitchPIN = new StackLayout
@@ -106,6 +106,15 @@ namespace SecureDrive
 			};
 
 			confermaButton.Clicked += OnConferma;
+
+			Content = new StackLayout
+			{
+				Orientation = StackOrientation.Vertical,
+				Children =
+				{
+					ScegliMetodo, LayoutSwitchPassword, LayoutSwitchPIN, LayoutPIN, confermaButton
+				}
+			};
 		}
 
 		void OnPasswordChanged(object sender, ToggledEventArgs e)
@@ -126,19 +135,19 @@ namespace SecureDrive
 
 		void OnConferma(object sender, EventArgs e)
 		{
-			if (PINText.Text.Trim().Length == 0)
+			if (switchPIN.IsToggled && PINText.Text.Trim().Length == 0)
 			{
 				DisplayAlert("Errore", "PIN non inserito", "OK");
 				return;
 			}
 
-			if (PINText.Text.Trim().Length < 4)
+			if (switchPIN.IsToggled && PINText.Text.Trim().Length < 4)
 			{
 				DisplayAlert("Errore", "Il PIN deve essere di almeno 4 caratteri", "OK");
 				return;
 			}
 
-			if (PINText.Text.Trim() != confermaPINText.Text.Trim())
+			if (switchPIN.IsToggled && PINText.Text.Trim() != confermaPINText.Text.Trim())
 			{
 				DisplayAlert("Errore", "Incongruenza tra PIN e conferma PIN", "OK");
 				return;
@@ -146,7 +155,7 @@ namespace SecureDrive
 
 
 			var current = App.Database.GetFirstItem();
-			current.PIN = PINText.Text.Trim();
+			current.PIN = switchPIN.IsToggled ? PINText.Text.Trim() : String.Empty;
 
 			App.Database.SaveItem(current);
 		}
