@@ -222,12 +222,14 @@ namespace SecureDrive
             delgiorno.Text = " del ";
             delgiorno.VerticalOptions = LayoutOptions.Center;
 
-            // The date picker cannot go before today. Times earlier today are caught by the
+            // The date picker cannot go before today, and starts on the day one hour ahead, so the
+            // default time after 23:00 falls tomorrow. Times earlier today are caught by the
             // one-minute check instead.
             giornoCondivisione = new DatePicker
             {
                 MinimumDate = DateTime.Today,
-                Format = "dd/MM/yyyy"
+                Format = "dd/MM/yyyy",
+                Date = DateTime.Now.AddHours(1).Date
             };
 
             sharingUntilLayout = new StackLayout
@@ -537,6 +539,20 @@ namespace SecureDrive
                         sharing_password = password.Text
                     };
 
+                    // As in OnCopyLinkSharing, the share id is fetched here when the initial load
+                    // has not filled it in yet or failed.
+                    if (String.IsNullOrWhiteSpace(this.shareID))
+                    {
+                        var resultPublicShare = BLManager.Instance.GetPublicShareFile(file.sharedId);
+
+                        if (!resultPublicShare.Result.Value)
+                        {
+                            throw new Exception("GetShareID error");
+                        }
+
+                        this.shareID = resultPublicShare.Data.id;
+                    }
+
                     var resultUpdateSharing = BLManager.Instance.UpdatePublicShare(this.shareID, updatePublicShareParams);
 
                     if (!resultUpdateSharing.Result.Value)
@@ -581,8 +597,6 @@ namespace SecureDrive
                         // This also runs in finally. Setting it here re-enables back navigation
                         // before the alert is dismissed.
                         App.EnableBackButton = true;
-
-                        password.IsVisible = false;
                     });
                 }
                 finally
@@ -675,8 +689,6 @@ namespace SecureDrive
                         this.DisplayAlert("Sharing", message, "OK");
 
                         App.EnableBackButton = true;
-
-                        password.IsVisible = false;
                     });
                 }
                 finally
@@ -706,6 +718,20 @@ namespace SecureDrive
             {
                 try
                 {
+                    // As in OnCopyLinkSharing, the share id is fetched here when the initial load
+                    // has not filled it in yet or failed.
+                    if (String.IsNullOrWhiteSpace(this.shareID))
+                    {
+                        var resultPublicShare = BLManager.Instance.GetPublicShareFile(file.sharedId);
+
+                        if (!resultPublicShare.Result.Value)
+                        {
+                            throw new Exception("GetShareID error");
+                        }
+
+                        this.shareID = resultPublicShare.Data.id;
+                    }
+
                     IBLResult resultDeletePublicShare = BLManager.Instance.DeletePublicShare(this.shareID);
 
                     // The result is held back for 400 ms before it is checked, so the popup stays
