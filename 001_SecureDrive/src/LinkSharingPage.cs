@@ -172,8 +172,8 @@ namespace SecureDrive
 
 
             // The default end time is one hour ahead. Only the hour is advanced, so at 23:30
-            // AddHours(1).Hour is 0 and the picker shows 00:30, which falls before now if the date
-            // is left on today.
+            // AddHours(1).Hour is 0 and the picker shows 00:30; the date picker below then
+            // defaults to the day one hour ahead, tomorrow.
             oraCondivisione = new TimePicker { VerticalOptions = LayoutOptions.Center, Time = new TimeSpan(DateTime.Now.AddHours(1).Hour, DateTime.Now.Minute, DateTime.Now.Second) };
 
             delgiorno = new Label
@@ -188,7 +188,7 @@ namespace SecureDrive
 
             // MinimumDate blocks past days only; the "at least one minute" check in
             // OnAbilitaCondivisione catches a past time on today.
-            giornoCondivisione = new DatePicker { MinimumDate = DateTime.Today, Format = "dd/MM/yyyy" };
+            giornoCondivisione = new DatePicker { MinimumDate = DateTime.Today, Format = "dd/MM/yyyy", Date = DateTime.Now.AddHours(1).Date };
 
             this.layoutCondividiFino = new StackLayout
             {
@@ -382,9 +382,9 @@ namespace SecureDrive
             if (String.IsNullOrWhiteSpace(indirizziEmail.Text))
                 return true;
             
-            // The pattern is anchored only at the start, so an address followed by extra text
-            // still matches; each token is checked on its own after splitting.
-            Regex rgx = new Regex(@"^((\s*[a-zA-Z0-9\._%-]+@[a-zA-Z0-9\.-]+\.[a-zA-Z]{2,4}\s*)+?)", RegexOptions.IgnoreCase);
+            // The pattern is anchored at both ends and takes one address, so a token with extra
+            // text is refused; each token is checked on its own after splitting.
+            Regex rgx = new Regex(@"^\s*[a-zA-Z0-9\._%-]+@[a-zA-Z0-9\.-]+\.[a-zA-Z]{2,4}\s*$", RegexOptions.IgnoreCase);
             string[] splitMails = null;
 
             // On any platform other than iOS or Android, splitMails stays null and the foreach
@@ -531,13 +531,13 @@ namespace SecureDrive
 
 
                     
-                    // Keeps only non-empty addresses; an empty field gives an empty recipient
-                    // list, not one blank entry.
+                    // Keeps only non-empty addresses, without the spaces around them; an empty
+                    // field gives an empty recipient list, not one blank entry.
                     var ArrayNull = new List<string>();
                     foreach (var s in indirizziMail)
                     {
-                        if(s!=String.Empty)
-                            ArrayNull.Add(s);
+                        if(s.Trim()!=String.Empty)
+                            ArrayNull.Add(s.Trim());
                     }
 
                     mailparams.recipients = ArrayNull;
