@@ -216,6 +216,7 @@ namespace SecureDrive
 				if (!DependencyService.Get<SecureDrive.IConnectionManager> ().DetectNetwork ())
 				{
 					DependencyService.Get<IAlert> ().ShowAlert ("Errore", "Connessione non disponibile", "OK");
+					NomeFileCartella.IsEnabled = true;
 					imBusy = false;
 					return;
 				}
@@ -246,12 +247,12 @@ namespace SecureDrive
 					{
 						string message = string.Empty;
 
-						Salva.IsEnabled = true;
-						imBusy = false;
-
-
 						Device.BeginInvokeOnMainThread (() => 
 							{
+								Salva.IsEnabled = true;
+								NomeFileCartella.IsEnabled = true;
+								imBusy = false;
+
 								if (App.IsDebugMode)
 									message = "Errore: " + ex.Message;
 								else
