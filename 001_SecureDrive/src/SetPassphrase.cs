@@ -131,17 +131,13 @@ namespace SecureDrive
 						{
 							try
 							{
-								// Runs off the UI thread; a false result is turned into an
-								// exception so both failures reach the same alert.
+								// Runs off the UI thread; an exception is shown here, and a false
+								// result by the code after the task, so each failure gets one alert.
 								result = BLManager.Instance.EncryptionSetup(App.Username, this.passphrase.Text);
 
 								if (result.Result == true)
 								{
 									App.CurrentPage = CurrentPageEnum.FilePage;
-								}
-								else
-								{
-									throw new Exception("EncryptionSetup result == false");
 								}
 							}
 							catch (Exception ex)
@@ -190,7 +186,7 @@ namespace SecureDrive
 							await DisplayAlert("Attenzione", "Codice di cifratura già configurato da un altro client. Ti verrà richiesta il codice di cifratura configurato", "OK");
 							MessagingCenter.Send<SetPassphrase>(this, "SetPassphrase_RequestPassphrase");
 						}
-						else
+						else if (result != null)
 						{
 							await DisplayAlert("Attenzione", "Errore nella configurazione della cifratura, riprovare.", "OK");
 						}
