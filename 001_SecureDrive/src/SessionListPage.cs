@@ -6,8 +6,8 @@ using static SecureDrive.App;
 namespace SecureDrive
 {
 	/// <summary>
-	/// The labels hold fixed header text with no bindings, and the same label is added both to the
-	/// row and to the inner stack.
+	/// The labels hold fixed header text with no bindings: the session label in the row, the
+	/// device and position labels in the inner stack.
 	/// </summary>
 	public class SessioneCell : ViewCell
 	{
@@ -33,7 +33,7 @@ namespace SecureDrive
 
 					sessioneLabel,
 				  new StackLayout { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.StartAndExpand,
-										  Children = {dispositivoLabel, sessioneLabel} }
+										  Children = {dispositivoLabel, posizioneLabel} }
 				}
 
 			};
