@@ -21,6 +21,7 @@ namespace SecureDrive
 	public class SettingPage : ContentPage
 	{
 		public ILoginManager LoginManager{ get; private set;}
+		Action<string> refresh;
 		public SettingPage (ILoginManager ilm)
 		{
 			LoginManager = ilm;
@@ -107,7 +108,7 @@ namespace SecureDrive
 				layoutReal.Padding = 0d;
 			}
 			layoutReal.BackgroundColor = Color.FromHex ("E0E0E0");
-			MessagingCenter.Subscribe<string> ("Settings", "Refresh", (p) => {
+			refresh = (p) => {
 				Device.BeginInvokeOnMainThread (() => {
 
 					appvar = App.Database.GetFirstItem ();
@@ -119,9 +120,14 @@ namespace SecureDrive
 
 				});
 
-			});
+			};
 			Content = layoutReal;
 
+		}
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			MessagingCenter.Subscribe<string> ("Settings", "Refresh", refresh);
 		}
 		protected override void OnDisappearing ()
 		{
