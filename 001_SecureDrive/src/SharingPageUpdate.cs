@@ -597,6 +597,8 @@ namespace SecureDrive
                         // This also runs in finally. Setting it here re-enables back navigation
                         // before the alert is dismissed.
                         App.EnableBackButton = true;
+
+                        password.IsVisible = isTopSecret && !HideUpdateSection;
                     });
                 }
                 finally
@@ -689,6 +691,8 @@ namespace SecureDrive
                         this.DisplayAlert("Sharing", message, "OK");
 
                         App.EnableBackButton = true;
+
+                        password.IsVisible = isTopSecret && !HideUpdateSection;
                     });
                 }
                 finally
