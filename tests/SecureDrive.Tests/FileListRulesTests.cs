@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using SecureDrive.BL.Classes;
 using SecureDrive.Model.FileList;
 using Xunit;
 
@@ -28,6 +29,17 @@ namespace SecureDrive.Tests
             list.RemoveFile("docs/in.txt");
             Assert.False(list.Exists("docs/in.txt"));
             Assert.Null(list.GetFile("docs/in.txt"));
+        }
+
+        [Fact]
+        public void UploadContentTypeFollowsTheExtensionInAnyCase()
+        {
+            string Mime(string path) => new QueuedOperationNode(null) { Path = path }.GetMimeType();
+            Assert.Equal("text/css", Mime("web/stile.css"));
+            Assert.Equal("video/mpeg", Mime("video/gita.mpg"));
+            Assert.Equal("text/x-script.perl-module", Mime("src/Modulo.pm"));
+            Assert.Equal("video/x-msvideo", Mime("video/film.avi"));
+            Assert.Equal("image/jpeg", Mime("foto/IMG_0001.JPG"));
         }
     }
 }

@@ -45,5 +45,39 @@ namespace SecureDrive.Tests
 
             Assert.Contains("nuovo.txt", Run(s, ops => ops.UploadFile("nuovo.txt", Utf8("nuovo"))));
         }
+
+        [Fact]
+        public void RenamingAFolderWithBracketsInItsNameKeepsItsFiles()
+        {
+            using var s = new Service();
+            s.LoginAndLink();
+            Run(s, ops => { ops.CreateFolder("Documenti/Foto (2020)/"); ops.UploadFile("Documenti/Foto (2020)/dentro.txt", Utf8("ciao")); });
+            var keys = Run(s, ops => ops.RenameElement("Documenti/Foto (2020)/", "Documenti/Foto 2020/", ""));
+            Assert.Contains("Documenti/Foto 2020/dentro.txt", keys);
+            Assert.DoesNotContain("Documenti/Foto (2020)/dentro.txt", keys);
+        }
+
+        [Fact]
+        public void QueuedDownloadLeavesTheQueueAndAFailedOneIsLogged()
+        {
+            using var s = new Service();
+            s.LoginAndLink();
+            Assert.True(s.BL.EncryptionSetup("mario", "codice1234").Result); // the queue takes downloads only with the vault keys
+            Run(s, ops => ops.DownloadFile("Documenti/nota.txt", "nota.txt"));
+            Assert.Empty(s.BL.OperationList.GetLockedFileList());
+
+            s.BL.OperationList.DownloadFile("Documenti/manca.txt", "manca.txt");
+            s.BL.OperationList.ProcessQueue();
+            Assert.Equal("L'operazione di download di Documenti/manca.txt è fallita.", Assert.Single(s.BL.OperationList.Errors));
+            Assert.Empty(s.BL.OperationList.GetLockedFileList());
+        }
+
+        [Fact]
+        public void LoginAndListFailsOnWrongCredentials()
+        {
+            using var s = new Service();
+            Assert.False(s.BL.LoginAndList(new Model.Login.LoginParams { Username = "mario", Password = "sbagliata" }).Result);
+            Assert.True(s.BL.LoginAndList(new Model.Login.LoginParams { Username = "mario", Password = "password1" }).Result);
+        }
     }
 }

@@ -398,19 +398,22 @@ namespace SecureDrive.BL.Classes
 
         private void DeleteTask(ServerTask TaskToDelete)
         {
-            var query = Operations.Where(element => TaskCondition(element, TaskToDelete));
-            List<int> ListToRemove = new List<int>();
-            foreach (var element in query)
+            lock (_MyLock)
             {
-                ListToRemove.Add(element.Key);
-            }
+                var query = Operations.Where(element => TaskCondition(element, TaskToDelete));
+                List<int> ListToRemove = new List<int>();
+                foreach (var element in query)
+                {
+                    ListToRemove.Add(element.Key);
+                }
 
-            foreach (var element in ListToRemove)
-            {
-                Operations.Remove(element);
-            }
+                foreach (var element in ListToRemove)
+                {
+                    Operations.Remove(element);
+                }
 
-            Tasks.Remove(TaskToDelete);
+                Tasks.Remove(TaskToDelete);
+            }
         }
 
         private void LogError(int ID)
@@ -528,7 +531,7 @@ namespace SecureDrive.BL.Classes
             //Effettuo l'iterazione e aggiorno i file da spostare
             foreach (var element in filtered)
             {
-                string newname = new Regex(path).Replace(element.key, basenewpath, 1);
+                string newname = new Regex(Regex.Escape(path)).Replace(element.key, basenewpath, 1);
 
                 if (element.IsFolder() == true)
                 {
@@ -554,7 +557,7 @@ namespace SecureDrive.BL.Classes
 
             }
 
-            if (Operations.Count > 0 && Operations[_counter].Operation != OperationType.COMMIT)
+            if (Operations.ContainsKey(_counter) && Operations[_counter].Operation != OperationType.COMMIT)
             {
                 AddCommit(node);
             }
@@ -562,7 +565,7 @@ namespace SecureDrive.BL.Classes
             //Effettuo l'iterazione delle cartelle spostate
             foreach (var element in foldersmoved)
             {
-                RecursiveMove(files, element.key, new Regex(path).Replace(element.key, basenewpath, 1), node, false);
+                RecursiveMove(files, element.key, new Regex(Regex.Escape(path)).Replace(element.key, basenewpath, 1), node, false);
                 EnqueueOperation(element.key, null, OperationType.DELETE, "", null, null, node, null);
                 node.OperationTotal++;
                 if (_commitcounter % OPERATIONPERCOMMIT == 0)
@@ -615,7 +618,10 @@ namespace SecureDrive.BL.Classes
             node.DEK = DEK;
             node.IV = IV;
 
-            Operations.Add(ID, node);
+            lock (_MyLock)
+            {
+                Operations.Add(ID, node);
+            }
             return ID;
         }
 
@@ -673,7 +679,7 @@ namespace SecureDrive.BL.Classes
                     }
             }
 
-            if (ret.Result == false && ID > 0 && Node.Operation != OperationType.COMMIT && Node.Operation != OperationType.DOWNLOAD)
+            if (ret.Result == false && ID > 0 && Node.Operation != OperationType.COMMIT)
             {
                 LogError(ID);
                 ServerTask taskToDel = Operations[ID].Task;
@@ -684,6 +690,11 @@ namespace SecureDrive.BL.Classes
                 if (ret.Result == true && ID > 0 && Node.Operation != OperationType.COMMIT && Node.Operation != OperationType.DOWNLOAD)
                 {
                     task.KeysToCommit.Add(ID);
+                }
+
+                if (ret.Result == true && Node.Operation == OperationType.DOWNLOAD)
+                {
+                    DeleteTask(task);
                 }
 
                 if (ret.Result == false)
@@ -751,7 +762,10 @@ namespace SecureDrive.BL.Classes
             task.OperationTotal = 0;
             task.ProcessedOperations = 0;
 
-            Tasks.Add(task);
+            lock (_MyLock)
+            {
+                Tasks.Add(task);
+            }
 
             switch (type)
             {
@@ -847,44 +861,47 @@ namespace SecureDrive.BL.Classes
         public Dictionary<string, LockedReason> GetLockedFileList()
         {
             Dictionary<string, LockedReason> ret = new Dictionary<string, LockedReason>();
-            foreach (var element in Operations)
+            lock (_MyLock)
             {
-                string mess = "";
-                switch (element.Value.Task.Type)
+                foreach (var element in Operations)
                 {
-                    case ServerTaskType.DELETE:
-                        {
-                            mess = "Eliminazione in corso...";
-                            break;
-                        }
-                    case ServerTaskType.DOWNLOAD:
-                        {
-                            mess = "Download in corso...";
-                            break;
-                        }
-                    case ServerTaskType.NEW:
-                        {
-                            mess = "Caricamento in corso...";
-                            break;
-                        }
-                    case ServerTaskType.MOVE:
-                        {
-                            mess = "Spostamento in corso...";
-                            break;
-                        }
-                    case ServerTaskType.RENAME:
-                        {
-                            mess = "Aggiornamento nome in corso...";
-                            break;
-                        }
-                }
+                    string mess = "";
+                    switch (element.Value.Task.Type)
+                    {
+                        case ServerTaskType.DELETE:
+                            {
+                                mess = "Eliminazione in corso...";
+                                break;
+                            }
+                        case ServerTaskType.DOWNLOAD:
+                            {
+                                mess = "Download in corso...";
+                                break;
+                            }
+                        case ServerTaskType.NEW:
+                            {
+                                mess = "Caricamento in corso...";
+                                break;
+                            }
+                        case ServerTaskType.MOVE:
+                            {
+                                mess = "Spostamento in corso...";
+                                break;
+                            }
+                        case ServerTaskType.RENAME:
+                            {
+                                mess = "Aggiornamento nome in corso...";
+                                break;
+                            }
+                    }
 
-                if (ret.ContainsKey(element.Value.Path) == false)
-                {
-                    LockedReason Reason = new LockedReason();
-                    Reason.Message = mess;
-                    Reason.Type = element.Value.Task.Type;
-                    ret.Add(element.Value.Path, Reason);
+                    if (ret.ContainsKey(element.Value.Path) == false)
+                    {
+                        LockedReason Reason = new LockedReason();
+                        Reason.Message = mess;
+                        Reason.Type = element.Value.Task.Type;
+                        ret.Add(element.Value.Path, Reason);
+                    }
                 }
             }
 
@@ -1035,8 +1052,11 @@ namespace SecureDrive.BL.Classes
 
         public void ClearQueues()
         {
-            Operations.Clear();
-            Tasks.Clear();
+            lock (_MyLock)
+            {
+                Operations.Clear();
+                Tasks.Clear();
+            }
         }
     }
 }

@@ -108,9 +108,9 @@ namespace SecureDrive.BL.Classes
             // Returned unchanged when no extension matches. A null Path makes GetExtension return
             // null, which equals none of the tests and also lands here.
             string mime_type = "application/unknown";
-            // GetExtension keeps the leading dot, and the tests below compare with ==, an ordinal,
-            // case-sensitive match. ".ZIP" or ".Jpg" therefore fall through to the default.
-            string ext = System.IO.Path.GetExtension(this.Path);
+            // GetExtension keeps the leading dot; it is lower-cased before the tests below compare
+            // with ==, so ".ZIP" or ".Jpg" match as ".zip" and ".jpg".
+            string ext = System.IO.Path.GetExtension(this.Path)?.ToLowerInvariant();
 
             // A path without an extension, such as a folder name, is reported as a directory type.
             if (ext == "")
@@ -1234,11 +1234,11 @@ namespace SecureDrive.BL.Classes
             }
             if (ext == ".pm")
             {
-                mime_type = "text/x-script.perl-module";
+                mime_type = "image/x-xpixmap";
             }
             if (ext == ".pm")
             {
-                mime_type = "image/x-xpixmap";
+                mime_type = "text/x-script.perl-module";
             }
             if (ext == ".plx")
             {
@@ -1466,11 +1466,11 @@ namespace SecureDrive.BL.Classes
             }
             if (ext == ".mpg")
             {
-                mime_type = "video/mpeg";
+                mime_type = "audio/mpeg";
             }
             if (ext == ".mpg")
             {
-                mime_type = "audio/mpeg";
+                mime_type = "video/mpeg";
             }
             if (ext == ".mpeg")
             {
@@ -2358,11 +2358,11 @@ namespace SecureDrive.BL.Classes
             }
             if (ext == ".css")
             {
-                mime_type = "text/css";
+                mime_type = "application/x-pointplus";
             }
             if (ext == ".css")
             {
-                mime_type = "application/x-pointplus";
+                mime_type = "text/css";
             }
             if (ext == ".csh")
             {
@@ -2562,7 +2562,7 @@ namespace SecureDrive.BL.Classes
             }
             if (ext == ".avi")
             {
-                mime_type = "video/x-msvideo";
+                mime_type = "application/x-troff-msvideo";
             }
             if (ext == ".avi")
             {
@@ -2574,7 +2574,7 @@ namespace SecureDrive.BL.Classes
             }
             if (ext == ".avi")
             {
-                mime_type = "application/x-troff-msvideo";
+                mime_type = "video/x-msvideo";
             }
             if (ext == ".au")
             {

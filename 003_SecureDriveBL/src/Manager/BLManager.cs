@@ -130,7 +130,7 @@ namespace SecureDrive.BL.Manager
             if (loginResult.Result == false){
                 
                 BLResult<Model.Link.LinkingClientResult> returnFail =  LoginFailed();
-                returnFail.Message = authResult.Message;
+                returnFail.Message = loginResult.Message;
                 returnFail.ResponseHttpStatusCode = loginResult.ResponseHttpStatusCode;
                 return returnFail;
             }
@@ -144,7 +144,7 @@ namespace SecureDrive.BL.Manager
             if (linkResult.Result == false)
             {
                 BLResult<Model.Link.LinkingClientResult> returnFail = LoginFailed();
-                returnFail.Message = authResult.Message;
+                returnFail.Message = linkResult.Message;
                 returnFail.ResponseHttpStatusCode = linkResult.ResponseHttpStatusCode;
                 return returnFail;
             }
@@ -270,14 +270,18 @@ namespace SecureDrive.BL.Manager
             input.Password = login.Password;
             _username = login.Username;
 
-            apiClient.Login(input);
+            IApiResult loginResult = apiClient.Login(input);
+            if (loginResult.Result == false)
+            {
+                return new BLResult<Api.Classes.FileList.FileList>() { Message = loginResult.Message, Result = false, ResponseHttpStatusCode = loginResult.ResponseHttpStatusCode };
+            }
 
             Api.Classes.Input.FileListParams fileListParams = new Api.Classes.Input.FileListParams() { path = "/", depth = -1 };
             IApiResult<Api.Classes.FileList.FileList> fileList = apiClient.GetFilesList(fileListParams);
             return new BLResult<Api.Classes.FileList.FileList>()
             {
-                Message = "",
-                Result = true,
+                Message = fileList.Message,
+                Result = fileList.Result,
                 Data = fileList.ResponseData,
             };
         }

@@ -11,10 +11,7 @@ namespace SecureDrive.Model.Search
 
         public string etag { get; set; }
 
-        /// <summary>
-        /// Size is an int, so values above int.MaxValue cannot be represented here.
-        /// </summary>
-        public int size { get; set; }
+        public long size { get; set; }
 
         public DateTime lmtime { get; set; }
     }

@@ -24,7 +24,7 @@ namespace SecureDrive.Api.Classes.Search
     {
         public string key { get; set; }
         public string etag { get; set; }
-        public int size { get; set; }
+        public long size { get; set; }
         public DateTime lmtime { get; set; }
     }
 }
