@@ -47,13 +47,13 @@ namespace SecureDrive.Tests
         }
 
         [Fact]
-        public void RenamingAFolderWithBracketsInItsNameKeepsItsFiles()
+        public void RenamingAFolderWithRegexCharactersInItsNamesKeepsItsFiles()
         {
             using var s = new Service();
             s.LoginAndLink();
             Run(s, ops => { ops.CreateFolder("Documenti/Foto (2020)/"); ops.UploadFile("Documenti/Foto (2020)/dentro.txt", Utf8("ciao")); });
-            var keys = Run(s, ops => ops.RenameElement("Documenti/Foto (2020)/", "Documenti/Foto 2020/", ""));
-            Assert.Contains("Documenti/Foto 2020/dentro.txt", keys);
+            var keys = Run(s, ops => ops.RenameElement("Documenti/Foto (2020)/", "Documenti/Foto $0/", ""));
+            Assert.Contains("Documenti/Foto $0/dentro.txt", keys);
             Assert.DoesNotContain("Documenti/Foto (2020)/dentro.txt", keys);
         }
 

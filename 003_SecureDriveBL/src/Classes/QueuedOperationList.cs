@@ -531,7 +531,7 @@ namespace SecureDrive.BL.Classes
             //Effettuo l'iterazione e aggiorno i file da spostare
             foreach (var element in filtered)
             {
-                string newname = new Regex(Regex.Escape(path)).Replace(element.key, basenewpath, 1);
+                string newname = new Regex(Regex.Escape(path)).Replace(element.key, basenewpath.Replace("$", "$$"), 1);
 
                 if (element.IsFolder() == true)
                 {
@@ -565,7 +565,7 @@ namespace SecureDrive.BL.Classes
             //Effettuo l'iterazione delle cartelle spostate
             foreach (var element in foldersmoved)
             {
-                RecursiveMove(files, element.key, new Regex(Regex.Escape(path)).Replace(element.key, basenewpath, 1), node, false);
+                RecursiveMove(files, element.key, new Regex(Regex.Escape(path)).Replace(element.key, basenewpath.Replace("$", "$$"), 1), node, false);
                 EnqueueOperation(element.key, null, OperationType.DELETE, "", null, null, node, null);
                 node.OperationTotal++;
                 if (_commitcounter % OPERATIONPERCOMMIT == 0)
