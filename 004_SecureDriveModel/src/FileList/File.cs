@@ -23,7 +23,7 @@ namespace SecureDrive.Model.FileList
         public string key { get; set; }
         public string sharedId { get; set; }
         public string etag { get; set; }
-        public int size { get; set; }
+        public long size { get; set; }
         public double lmtime { get; set; }
         public bool isBack { get; set; }
         public int download_count { get; set; }

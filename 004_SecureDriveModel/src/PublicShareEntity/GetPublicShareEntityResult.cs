@@ -9,7 +9,7 @@ namespace SecureDrive.Model.PublicShareEntity
         public long lmtime { get; set; }
         public string etag { get; set; }
         public string file { get; set; }
-        public int size { get; set; }
+        public long size { get; set; }
         public string shared_enc_dek { get; set; }
     }
 }

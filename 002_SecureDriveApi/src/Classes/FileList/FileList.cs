@@ -29,7 +29,7 @@ namespace SecureDrive.Api.Classes.FileList
     {
         public string key { get; set; }
         public string etag { get; set; }
-        public int size { get; set; }
+        public long size { get; set; }
         /// <summary>
         /// lmtime is numeric here, while SearchedFile uses DateTime.
         /// </summary>
