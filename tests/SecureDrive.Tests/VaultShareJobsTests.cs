@@ -57,7 +57,7 @@ namespace SecureDrive.Tests
             s.LoginAndLink();
             // The phone asks for a new code; meanwhile the other client sets the vault up.
             var screens = Phone.Run(s.Url, Steps("tap SecureVault"), "-- SetPassphrase", () => Assert.True(s.BL.EncryptionSetup("mario", "altro12345").Result),
-                "type field codice1234", "tap CONFERMA", "type field codice1234", "tap CONFERMA", "tap OK", "tap OK", "type field altro12345", "tap CONFERMA");
+                "type field codice1234", "tap CONFERMA", "type field codice1234", "tap CONFERMA", "tap OK", "type field altro12345", "tap CONFERMA");
             Assert.Contains("Codice di cifratura già configurato da un altro client", screens);
             Assert.Contains("-- RequestPassphrase", After(screens, "tap OK"));
             Assert.Contains("> SecureVault [ivFileIcon=ic_back]", After(screens, "tap CONFERMA"));
