@@ -60,13 +60,13 @@ namespace SecureDrive
             // Closes the set-passphrase page, then opens the request page for the old passphrase.
             MessagingCenter.Subscribe<SetPassphrase>(this, "SetPassphrase_RequestPassphrase", async (page) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     // adesso chiudo il set passphrase e poi apro la vecchia passphrase
                     Delegate.PopAsync();
                     // The pop is not awaited, so this pause lets the page come off the stack
-                    // before the next push; it blocks the main thread for 400 ms.
-                    Task.Delay(400).Wait();
+                    // before the next push; the main thread keeps running meanwhile.
+                    await Task.Delay(400);
                     Delegate.ShowRequestPassphrase();
                 });
             });
@@ -260,18 +260,18 @@ namespace SecureDrive
 
             Dictionary<string, IBLResult<byte[]>> results = new Dictionary<string, IBLResult<byte[]>>();
 
-            // The downloads run in sequence off the main thread. A duplicate key in the list
-            // throws from Add, and that throw comes from this task, outside the try below.
-            await Task.Run(() =>
-            {
-                foreach (var File in listaFile)
-                {
-                    results.Add(File.key, BL.Manager.BLManager.Instance.DownloadFile(File.key));
-                }
-            });
-
             try
             {
+                // The downloads run in sequence off the main thread. A duplicate key in the list
+                // throws from Add, and that throw reaches the catch below.
+                await Task.Run(() =>
+                {
+                    foreach (var File in listaFile)
+                    {
+                        results.Add(File.key, BL.Manager.BLManager.Instance.DownloadFile(File.key));
+                    }
+                });
+
                 foreach (var res in results)
                 {
                     // First returns the first file with that key; the results dictionary holds
@@ -532,12 +532,11 @@ namespace SecureDrive
         public async Task<bool> RenewSharingClick(File file)
         {
             bool returnValue = false;
-            // Disabled before the network check, but re-enabled only inside the task, so with no
-            // network it stays disabled.
-            App.EnableBackButton = false;
 
             if (DependencyService.Get<IConnectionManager>().DetectNetwork())
             {
+                // Disabled only when the renewal runs; the task turns it back on.
+                App.EnableBackButton = false;
                 returnValue = await Task.Run(() =>
                 {
                     var LoadingPage = new LoadingPage("Rinnovo condivisione in corso...");

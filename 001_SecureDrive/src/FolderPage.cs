@@ -236,12 +236,13 @@ namespace SecureDrive
                 imBusy = true;
 
                 // The move and the queue call run off the UI thread. imBusy stays true until
-                // CloseFolderPage resets it, which blocks repeated taps on both buttons.
+                // CloseFolderPage or an error resets it, which blocks repeated taps on both buttons.
                 await Task.Run(() =>
                 {
                     try
                     {
-                        foreach (var item in _listFile)
+                        // Upload mode has no list: nothing is moved and the page closes.
+                        foreach (var item in _listFile ?? new List<SecureDrive.Model.FileList.File>())
                         {
                             // Only used when no folder was picked or derived yet. It falls back to
                             // the first path segment of the item, e.g. "A/B/" gives "A". An item
@@ -296,6 +297,7 @@ namespace SecureDrive
                         string message = string.Empty;
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            imBusy = false;
                             if (App.IsDebugMode)
                                 message = "Errore: " + ex.Message;
                             else
@@ -357,7 +359,7 @@ namespace SecureDrive
                                 }
                                 else
                                 {
-                                    Navigation.PushAsync(new FolderPage(item, TypeActionFolder.Navigate));
+                                    Device.BeginInvokeOnMainThread(() => Navigation.PushAsync(new FolderPage(item, TypeActionFolder.Navigate)));
                                 }
 
                                 // The trailing '/' matches the folder-key form that FilterFolder
@@ -448,8 +450,8 @@ namespace SecureDrive
         #region Get Files
 
         /// <summary>
-        /// Loads the folders shown at first open while a loading popup is visible. An error shows
-        /// an alert; in that case the popup is not dismissed here.
+        /// Loads the folders shown at first open while a loading popup is visible. An error
+        /// dismisses the popup and shows an alert.
         /// </summary>
         void GetFileList()
         {
@@ -510,6 +512,7 @@ namespace SecureDrive
                     string message = string.Empty;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        this.DismissPopup(lp);
                         if (App.IsDebugMode)
                             message = "Errore: " + ex.Message;
                         else

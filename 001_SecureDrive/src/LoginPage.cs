@@ -273,8 +273,8 @@ namespace SecureDrive
 			{
 				App.PIN = itemDB.PIN;
 			}
-			// Without a network the login stops here; the form content and the back button are
-			// left as they are.
+			// Without a network the login stops here; the form (swapped out by an automatic login)
+			// and the back button are given back.
 			if (!DependencyService.Get<IConnectionManager>().DetectNetwork())
 			{
 				if (Device.OS == TargetPlatform.Android)
@@ -285,7 +285,12 @@ namespace SecureDrive
 				{
 					DisplayAlert("Errore", "Connessione non disponibile", "OK");
 				}
-				
+				if (this.Content != this.panelPage)
+				{
+					this.Content = this.panelPage;
+					this.ForceLayout();
+				}
+				App.EnableBackButton = true;
 				return;
 			}
 
@@ -507,9 +512,10 @@ namespace SecureDrive
 
 							 }
 
-							 // With "Ricordami" on, the flow stops at the PIN setup page if no PIN
-							 // exists yet. Only Android dismisses the loading popup here.
-							 if (switchRemember.IsToggled)
+							 // With "Ricordami" on and no PIN yet, the flow stops at the PIN setup
+							 // page; with a stored PIN it goes on to the file page below. Only
+							 // Android dismisses the loading popup here.
+							 if (switchRemember.IsToggled && string.IsNullOrWhiteSpace(itemDB.PIN))
 							 {
 								 Device.BeginInvokeOnMainThread(() =>
 							 {

@@ -181,14 +181,14 @@ namespace SecureDrive
                         break;
                     case "POST":
                         // PostData is sent as UTF-8 JSON. Execute leaves it null when the request
-                        // has no post data.
-                        httpresponse = httpClient.PostAsync(uri, new StringContent(PostData, Encoding.UTF8, "application/json")).Result;
+                        // has no post data, and then the body is empty.
+                        httpresponse = httpClient.PostAsync(uri, new StringContent(PostData ?? "", Encoding.UTF8, "application/json")).Result;
                         break;
                     case "DELETE":
                         httpresponse=httpClient.DeleteAsync(uri).Result;
                         break;
                     case "PUT":
-                        httpresponse = httpClient.PutAsync(uri, new StringContent(PostData, Encoding.UTF8, "application/json")).Result;
+                        httpresponse = httpClient.PutAsync(uri, new StringContent(PostData ?? "", Encoding.UTF8, "application/json")).Result;
                         break;
                     default:
                         throw new NotImplementedException("Http Method: "+Method);

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using SecureDrive.Model.Login;
 using Xunit;
 
@@ -84,6 +85,49 @@ namespace SecureDrive.Tests
             Assert.Contains("-- LoginPage\nUsername: []", After(forgot, "tap CONFERMA"));
             Assert.Contains("-- LoginPage", Phone.Run(s.Url, data, false));
             Directory.Delete(data, true);
+        }
+
+        /// <summary>Between the phone and the service: unplugged, each connection is dropped (the service is unreachable).</summary>
+        sealed class Cable : System.IDisposable
+        {
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            public volatile bool Plugged = true;
+            public readonly string Url;
+
+            public Cable(string url)
+            {
+                var to = new System.Uri(url);
+                listener.Start();
+                Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+                Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        var phone = await listener.AcceptTcpClientAsync();
+                        if (!Plugged) { phone.Close(); continue; }
+                        var service = new TcpClient();
+                        await service.ConnectAsync(to.Host, to.Port);
+                        _ = phone.GetStream().CopyToAsync(service.GetStream()).ContinueWith(_ => service.Close());
+                        _ = service.GetStream().CopyToAsync(phone.GetStream()).ContinueWith(_ => phone.Close());
+                    }
+                });
+            }
+
+            public void Dispose() => listener.Stop();
+        }
+
+        [Fact]
+        public void AfterAFailedAutomaticLoginRicordamiWithTheStoredPinOpensTheFiles()
+        {
+            using var s = new Service();
+            using var cable = new Cable(s.Url);
+            var data = Data();
+            Assert.Contains("-- FilePage", After(Phone.Run(cable.Url, data, true, Remembered), "tap CONFERMA"));
+            cable.Plugged = false;
+            var screens = Phone.Run(cable.Url, data, false, Pin("1234"), "Accesso non riuscito", () => cable.Plugged = true, Steps("tap OK", "toggle Ricordami", "tap ACCEDI"));
+            Directory.Delete(data, true);
+            Assert.Contains("-- LoginPage", After(screens, "tap OK"));
+            Assert.Contains("> Documenti | ", After(screens, "tap ACCEDI"));
         }
 
         [Fact]

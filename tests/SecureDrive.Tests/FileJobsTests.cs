@@ -122,6 +122,15 @@ namespace SecureDrive.Tests
         }
 
         [Fact]
+        public void SpostaQuiOnTheSharePickerClosesItWithoutAnError()
+        {
+            var o = Phone("back", "share " + Local("relazione.pdf", "pdf"), Login, "tap Sposta qui");
+            var closed = After(o, "tap Sposta qui");
+            Assert.DoesNotContain("dialog", closed);
+            Assert.Contains("-- FilePage", closed);
+        }
+
+        [Fact]
         public void NewFolderIsCreatedAndAnExistingNameIsRefused()
         {
             var o = Phone(Login, "tap Documenti", "tap Nuova cartella", "tap Salva",

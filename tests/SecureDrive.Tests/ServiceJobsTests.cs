@@ -45,5 +45,13 @@ namespace SecureDrive.Tests
 
             Assert.Contains("nuovo.txt", Run(s, ops => ops.UploadFile("nuovo.txt", Utf8("nuovo"))));
         }
+
+        [Fact]
+        public void APostWithoutPostDataIsSentWithAnEmptyBody()
+        {
+            using var s = new Service();
+            var response = new RestClient().Execute(new RestRequest { Url = s.Url + "api/auth/logout", Method = Method.POST }).Result;
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+        }
     }
 }
