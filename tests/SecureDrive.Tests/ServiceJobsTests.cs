@@ -79,5 +79,13 @@ namespace SecureDrive.Tests
             Assert.False(s.BL.LoginAndList(new Model.Login.LoginParams { Username = "mario", Password = "sbagliata" }).Result);
             Assert.True(s.BL.LoginAndList(new Model.Login.LoginParams { Username = "mario", Password = "password1" }).Result);
         }
+
+        [Fact]
+        public void APostWithoutPostDataIsSentWithAnEmptyBody()
+        {
+            using var s = new Service();
+            var response = new RestClient().Execute(new RestRequest { Url = s.Url + "api/auth/logout", Method = Method.POST }).Result;
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+        }
     }
 }
