@@ -81,10 +81,10 @@ namespace SecureDrive.Tests
         }
 
         [Fact]
-        public void APostWithoutPostDataIsSentWithAnEmptyBody()
+        public async System.Threading.Tasks.Task APostWithoutPostDataIsSentWithAnEmptyBody()
         {
             using var s = new Service();
-            var response = new RestClient().Execute(new RestRequest { Url = s.Url + "api/auth/logout", Method = Method.POST }).Result;
+            var response = await new RestClient().Execute(new RestRequest { Url = s.Url + "api/auth/logout", Method = Method.POST });
             Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
         }
     }
