@@ -121,6 +121,24 @@ namespace SecureDrive.Tests
             Assert.Equal("png", Text("Documenti/schema.png"));
         }
 
+        /// <summary>A share that started the app is handled once: the PIN asked again later leads back to the files, with no new login.</summary>
+        [Fact]
+        public void ShareThatStartedTheAppIsNotHandledAgainAfterTheNextPin()
+        {
+            string[] pin = { "type 1 1", "type 2 2", "type 3 3", "type 4 4", "tap CONFERMA" };
+            DateTime? PhoneLogin()
+            {
+                Assert.True(service.BL.Login(new SecureDrive.Model.Login.LoginParams { Username = "mario", Password = "password1" }).Result);
+                return service.BL.GetClientList(false).Data.ClientList.Single(c => c.hostname != "telefono").last_login;
+            }
+            DateTime? before = null;
+            var o = SecureDrive.Tests.Phone.Run(service.Url, new[] { "back", "share " + Local("foto.jpg", "jpeg"), "type Username mario", "type Password password1",
+                "toggle Ricordami", "tap ACCEDI" }.Concat(pin).Concat(pin).Append("home").ToArray(), "(home screen: SecureDrive is in the background", () => before = PhoneLogin(), pin.Prepend("open").ToArray());
+            Assert.DoesNotContain("!! ", o);
+            Assert.Contains("menu: Condivisioni | My SecureDrive | Impostazioni\n-- FilePage", After(o, "tap CONFERMA"));
+            Assert.Equal(before, PhoneLogin());
+        }
+
         [Fact]
         public void NewFolderIsCreatedAndAnExistingNameIsRefused()
         {
@@ -197,6 +215,14 @@ namespace SecureDrive.Tests
                 "tap nota.txt ivFileIcon", "tap relazione.pdf ivFileIcon", "menu Invia file");
             Assert.Matches(@"chooser ""Invia file"" for android\.intent\.action\.SEND_MULTIPLE, .*STREAM=\[file://[^ ]*/Download/Documenti/nota\.txt, file://[^ ]*/Download/Documenti/relazione\.pdf\]",
                 After(o, "menu Invia file"));
+        }
+
+        [Fact]
+        public void MailIsNotOfferedWhileTheSelectionHoldsAFolderThatASearchHides()
+        {
+            var o = Phone(Login, "tap Documenti", "tap Nuova cartella", "type 1 Lavoro", "tap Salva",
+                "tap Lavoro ivFileIcon", "type Cerca nota", "tap nota.txt ivFileIcon");
+            Assert.Contains("action mode \"2\": Elimina | Sposta", After(o, "tap nota.txt ivFileIcon"));
         }
     }
 }

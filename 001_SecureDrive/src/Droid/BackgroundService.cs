@@ -45,10 +45,11 @@ namespace SecureDrive.Droid
             {
                 System.String serializedOpList = System.IO.File.ReadAllText(filePath);
                 BLManager.Instance.Deserialize(serializedOpList);
+                // The restored queue is deleted once read, so a later start does not run it again;
+                // a run stopped midway saves what is left again (OnDestroy, StopAndSerialize).
+                System.IO.File.Delete(filePath);
 
                 MessagingCenter.Send(this, "StartOperation");
-                // The file is not deleted after reading. It is deleted or replaced only when the
-                // queue is saved again.
                 DoWork();
             }
 

@@ -86,8 +86,9 @@ namespace SecureDrive.Droid
             {
                 string value = BrowserFileActivity.Instance.currenceDirectory;
                 // The back step removes two segments from a path ending in "/": "/a/b/" becomes
-                // "/a/".
-                BrowserFileActivity.Instance.currenceDirectory = getCurrencyFolder(value, true);
+                // "/a/", and a top-level "a/" becomes the root "/", as the back key gives.
+                string parent = getCurrencyFolder(value, true);
+                BrowserFileActivity.Instance.currenceDirectory = parent == string.Empty ? "/" : parent;
                 // Popping the back stack returns to the parent fragment, which reloads its
                 // directory in OnResume.
                 FragmentManager.PopBackStackImmediate();

@@ -411,10 +411,10 @@ namespace SecureDrive.Droid
                 {
                     if (EventDelegate.DeleteSharingClick(file).Result)
                     {
-                        // Remove file locally and refresh view
-                        RootFiles.Remove(file);
                         Device.BeginInvokeOnMainThread(() => 
                         { 
+                            // Remove file locally and refresh view
+                            RootFiles.Remove(file);
                             NotifyDataSetChanged();
 
                             var a = MainActivity.Instance;
@@ -549,35 +549,37 @@ namespace SecureDrive.Droid
         }
 
         /// <summary>
-        /// The search runs on a worker thread under the same lock that guards the adapter's reads;
-        /// only the root segment of the folder level is passed as the search scope.
+        /// The search runs on a worker thread; the rows found replace the adapter's on the main
+        /// thread, with the notification. Only the root segment of the folder level is passed as
+        /// the search scope.
         /// </summary>
-        public async void Search(string text)
+        public async Task Search(string text)
         {
             await Task.Run(() =>
             {
-                lock (_lockObj)
+                string CurrentFolderLevel = MainActivity.Instance.FolderLevel;
+
+                var files = EventDelegate.BLManager.CurrentFiles.GetSearchedList(text,MainActivity.Instance.FolderLevel.Split('/')[0]);
+
+                string[] CustomKeyParent = CurrentFolderLevel.Split('/');
+                // decide back button
+                if (CurrentFolderLevel.Length > 0)
                 {
-                    string CurrentFolderLevel = MainActivity.Instance.FolderLevel;
-
-                    RootFiles = EventDelegate.BLManager.CurrentFiles.GetSearchedList(text,MainActivity.Instance.FolderLevel.Split('/')[0]);
-
-                    string[] CustomKeyParent = CurrentFolderLevel.Split('/');
-                    // decide back button
-                    if (CurrentFolderLevel.Length > 0)
+                    string backFileShared = CurrentFolderLevel.Substring(0, CurrentFolderLevel.Length - (CustomKeyParent[CustomKeyParent.Length - 2] + "/").Length);
+                    string backEtagShared = CurrentFolderLevel.Substring(0, CurrentFolderLevel.Length - (CustomKeyParent[CustomKeyParent.Length - 1] + "/").Length);
+                    if (MainActivity.Instance.ShowAllFiles)
                     {
-                        string backFileShared = CurrentFolderLevel.Substring(0, CurrentFolderLevel.Length - (CustomKeyParent[CustomKeyParent.Length - 2] + "/").Length);
-                        string backEtagShared = CurrentFolderLevel.Substring(0, CurrentFolderLevel.Length - (CustomKeyParent[CustomKeyParent.Length - 1] + "/").Length);
-                        if (MainActivity.Instance.ShowAllFiles)
-                        {
-                            RootFiles.Insert(0, new File { etag = backEtagShared, key = backFileShared, isBack = true});
-                        }
+                        files.Insert(0, new File { etag = backEtagShared, key = backFileShared, isBack = true});
                     }
-                    Device.BeginInvokeOnMainThread(() => 
-                    { 
-                        NotifyDataSetChanged(); 
-                    });
                 }
+                Device.BeginInvokeOnMainThread(() => 
+                { 
+                    lock (_lockObj)
+                    {
+                        RootFiles = files;
+                    }
+                    NotifyDataSetChanged(); 
+                });
             });
         }
 
@@ -658,7 +660,9 @@ namespace SecureDrive.Droid
         /// </summary>
         public void SetActionMode()
         {
-            // Share is offered in the action bar only while no selected item is a folder.
+            // Share is offered in the action bar only while no selected item is a folder; the
+            // selection is read in FileListResult.files_list, as the actions send it, so a folder
+            // that a search hides counts too.
             if (checkedCount > 0) // user has selected a file to be deleted/moved
             {
                 if (ActionMode == null) // if getActionMode is null, then user has selected only 1 file to be deleted/moved
@@ -666,7 +670,7 @@ namespace SecureDrive.Droid
                     ActionMode = ((Android.App.Activity)(MainActivity)_context).StartActionMode(new ActionModeMultiSelection(_context));
                 }
                 isActionModeEnabled = true;
-                if (((MainActivity)_context).FileListAdapter.RootFiles.Where(item => item.IsFolder() && item.isSelected()).Count() == 0)
+                if (((MainActivity)_context).FileListAdapter.FileListResult.files_list.Where(item => item.IsFolder() && item.isSelected()).Count() == 0)
                 {
                     ActionMode.Menu.FindItem(Resource.Id.action_multiselect_email).SetVisible(true);
                 }

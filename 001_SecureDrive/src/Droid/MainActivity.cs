@@ -304,7 +304,8 @@ namespace SecureDrive.Droid
                 case 3:
                     {
                         // The original startup intent is re-read because the share is only
-                        // processed after the PIN has been entered.
+                        // processed after the PIN has been entered; once handled it is replaced
+                        // (handleFile), so a later return from the PIN screen does not repeat it.
                         var startupIntent = this.Intent;
                         string action = startupIntent.Action;
                         string type = startupIntent.Type;
@@ -327,6 +328,8 @@ namespace SecureDrive.Droid
                         else
                         {
                             DontShowLogin = true;
+                            // Logged in, only a share handled on this return leads to the login.
+                            App.IsIntent = false;
                             if (Intent.ActionSend.Equals(action) && type != null && ("" != type))
                             {
                                 handleFile(startupIntent);
@@ -548,9 +551,10 @@ namespace SecureDrive.Droid
                             EventDelegate.ActionBarComplete = false;
                             App.CurrentPage = App.CurrentPageEnum.MySecureDrive;
                             var lastCommitDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-                            // This assumes a file list with a last commit has already been loaded.
-                            // Otherwise it throws on null.
-                            lastCommitDate = lastCommitDate.AddSeconds(FileListAdapter.FileListResult.last_commit.date);
+                            // Before a file list with a last commit has loaded, the date stays at
+                            // the epoch.
+                            if (FileListAdapter?.FileListResult?.last_commit != null)
+                                lastCommitDate = lastCommitDate.AddSeconds(FileListAdapter.FileListResult.last_commit.date);
                             EventDelegate.MySecureDriveClick(lastCommitDate.ToLocalTime());
                         }
                         break;
@@ -650,13 +654,13 @@ namespace SecureDrive.Droid
         }
 
 
-        // Returns true when the path is the app's data directory or lies under it. Returns false
-        // for a null or empty path.
+        // Returns true when the path is the app's data directory or lies under it, and for a null
+        // or empty path (an item with no readable path), so that item is skipped.
         private bool isAppPrivatePath(string path)
         {
             if (string.IsNullOrEmpty(path))
             {
-                return false;
+                return true;
             }
             try
             {
@@ -678,6 +682,8 @@ namespace SecureDrive.Droid
         private void handleFile(Intent intent)
         {
             App.IsIntent = true;
+            // The share is handled once: a later return from the PIN screen finds none.
+            Intent = new Intent(this, typeof(MainActivity));
             Android.Net.Uri imageUri = intent.GetParcelableExtra(Intent.ExtraStream) as Android.Net.Uri;
             var listFiles = new List<KeyValuePair<string, byte[]>>();
             // A shared URI that resolves inside this app's own data directory is never read or
@@ -694,6 +700,7 @@ namespace SecureDrive.Droid
         private void handleFileMultiple(Intent intent)
         {
             App.IsIntent = true;
+            Intent = new Intent(this, typeof(MainActivity));
             IList lstImageUri = intent.GetParcelableArrayListExtra(Intent.ExtraStream);
             var listFiles = new List<KeyValuePair<string, byte[]>>();
             if (lstImageUri != null)
@@ -722,6 +729,8 @@ namespace SecureDrive.Droid
             var activity = MainActivity.Instance;
             // The "StartOperation" and "StopOperation" messages from BackgroundService drive the
             // sync subtitle and reload the list. Errors inside the handlers are swallowed.
+            // Unsubscribing first keeps one handler each, however many shares are handled.
+            MessagingCenter.Unsubscribe<BackgroundService>(this, "StartOperation");
             MessagingCenter.Subscribe<BackgroundService>(this, "StartOperation", (BackgroundService bo) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -744,6 +753,7 @@ namespace SecureDrive.Droid
                 });
             }, null);
             
+            MessagingCenter.Unsubscribe<BackgroundService>(this, "StopOperation");
             MessagingCenter.Subscribe<BackgroundService>(this, "StopOperation", (BackgroundService bo) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -780,7 +790,14 @@ namespace SecureDrive.Droid
                         type = extension.Remove(0, 1).ToLower();
                         string mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(type);
                         intent.SetDataAndType(url, mimeType);
-                        this.StartActivity(intent);
+                        try
+                        {
+                            this.StartActivity(intent);
+                        }
+                        catch (Exception)
+                        {
+                            Toast.MakeText(this, "Nessuna applicazione disponibile per visualizzare il File", ToastLength.Short).Show();
+                        }
                     }
                 });
             }, null);
@@ -799,7 +816,8 @@ namespace SecureDrive.Droid
                     cursor.MoveToFirst();
 
                     int column_data = cursor.GetColumnIndex(MediaStore.MediaColumns.Data);
-                    path = cursor.GetString(column_data);
+                    if (column_data >= 0)
+                        path = cursor.GetString(column_data);
                     cursor.Close();
                 }
             }
@@ -894,12 +912,12 @@ namespace SecureDrive.Droid
             
         }
         // The search runs on a worker thread, and the empty-view update is sent back to the UI
-        // thread.
+        // thread after the rows found.
         private async void makeQuery(string query)
         {
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
-                this.FileListAdapter.Search(query);
+                await this.FileListAdapter.Search(query);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     setVisibilityEmptyView(Resource.String.list_file_empty);

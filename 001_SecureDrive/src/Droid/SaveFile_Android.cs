@@ -130,10 +130,10 @@ namespace SecureDrive.Droid
                     paths.RemoveAt(paths.Count - 1);
                     p =  string.Join("/",paths);
                 }
-                // Checks both the folder and the final file, because Java.IO.File resolves the
-                // full filename against that folder.
+                // Checks both the folder and the final file, the file's name resolved against that
+                // folder.
                 if (!IsInsideFolder(filesdir, System.IO.Path.Combine(filesdir, p, "x"))
-                    || !IsInsideFolder(filesdir, new Java.IO.File(new Java.IO.File(System.IO.Path.Combine(filesdir, p)), filename).AbsolutePath))
+                    || !IsInsideFolder(filesdir, new Java.IO.File(new Java.IO.File(System.IO.Path.Combine(filesdir, p)), System.IO.Path.GetFileName(filename)).AbsolutePath))
                 {
                     return false;
                 }
@@ -143,7 +143,7 @@ namespace SecureDrive.Droid
                     System.IO.Directory.CreateDirectory(_directory.ToString());
                 }
 
-                Java.IO.File file_new = new Java.IO.File(_directory, filename);
+                Java.IO.File file_new = new Java.IO.File(_directory, System.IO.Path.GetFileName(filename));
 
                 // A content URI from the FileProvider is used instead of a file path, and the read
                 // grant below lets the receiving app open it.
