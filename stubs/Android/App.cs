@@ -121,6 +121,7 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults) { }
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
@@ -182,6 +183,7 @@ namespace Android.App
 
         internal virtual void PerformDestroy()
         {
+            OnDestroy();
             State = 0;
             ShownDialogs.Clear();
             ShownPopup = null;

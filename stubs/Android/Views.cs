@@ -110,9 +110,10 @@ namespace Android.Views
 
         public int ChildCount => ChildList.Count;
 
+        // As on Android, a view that still has a parent is refused (IllegalStateException there).
         public virtual void AddView(View child)
         {
-            (child.Parent as ViewGroup)?.RemoveView(child);
+            if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             ChildList.Add(child);
             child.Parent = this;
         }
@@ -123,7 +124,7 @@ namespace Android.Views
             ChildList.RemoveAt(index);
         }
 
-        internal void RemoveView(View child)
+        public virtual void RemoveView(View child)
         {
             if (ChildList.Remove(child)) child.Parent = null;
         }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using SecureDrive.Model.Login;
 using Xunit;
 
@@ -188,6 +189,18 @@ namespace SecureDrive.Tests
             Assert.DoesNotContain("notification 64", done);
             s.BL.Login(new LoginParams { Username = "mario", Password = "password1" });
             Assert.Contains("Documenti/saluti.txt", s.Keys());
+        }
+
+        /// <summary>The PIN login builds the file page again; the file is deleted meanwhile by another client, so the queued rename fails.</summary>
+        [Fact]
+        public void AFailedQueuedOperationIsToldOnceAfterThePinLogin()
+        {
+            using var s = new Service();
+            var screens = Phone.Run(s.Url, Steps(Remembered, "tap Documenti"), "> nota.txt",
+                () => { s.LoginAndLink(); s.BL.OperationList.DeleteElement("Documenti/nota.txt"); s.BL.OperationList.ProcessQueue(); },
+                "tap nota.txt ivFlip", "menu Rinomina", "type 1 saluti.txt", "tap Rinomina");
+            Assert.DoesNotContain("!! ", screens);
+            Assert.Single(Regex.Matches(After(screens, "tap Rinomina"), "Non è stato possibile completare l'operazione in corso"));
         }
     }
 }

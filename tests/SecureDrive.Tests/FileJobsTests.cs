@@ -190,6 +190,24 @@ namespace SecureDrive.Tests
             Assert.Equal(new[] { "Documenti/", "Documenti/Lavoro/", "Documenti/Lavoro/immagine.jpg", "Documenti/benvenuto.txt", "SecureVault/" }, Keys());
         }
 
+        /// <summary>The file is deleted by another client while its detail page is open.</summary>
+        [Fact]
+        public void APreviewWhoseDownloadFailedCanBeDownloadedAgain()
+        {
+            service.LoginAndLink();
+            service.BL.OperationList.UploadFile("Documenti/foto.jpg", Encoding.UTF8.GetBytes("jpeg"));
+            service.BL.OperationList.ProcessQueue();
+            var o = SecureDrive.Tests.Phone.Run(service.Url, new[] { Login, "tap Documenti", "tap foto.jpg" }, "-- DetailPage",
+                () => { service.BL.OperationList.DeleteElement("Documenti/foto.jpg"); service.BL.OperationList.ProcessQueue(); },
+                "tap Scarica e mostra Anteprima", "tap OK", "tap Scarica e mostra Anteprima", "tap OK");
+            Assert.DoesNotContain("!! ", o);
+            Assert.DoesNotContain("?? ", o);
+            Assert.Contains("+-- dialog: Errore durante il download", After(o, "tap Scarica e mostra Anteprima"));
+            var end = After(o, "tap OK");
+            Assert.DoesNotContain("(busy...)", end);
+            Assert.Contains("{Scarica e mostra Anteprima}", end);
+        }
+
         [Fact]
         public void SendingASelectionByMailDownloadsTheFilesAndAttachesThem()
         {

@@ -143,7 +143,8 @@ namespace SecureDrive.Droid
 
             EventDelegate = Page.Delegate;
 
-            // Removing first keeps a renderer created again from adding the handler twice.
+            // Removing first keeps this renderer, when its element changes, from adding the handler
+            // twice; detach removes it.
             mainActivity.FragmentManager.BackStackChanged -= FragmentManager_BackStackChanged;
             mainActivity.FragmentManager.BackStackChanged += FragmentManager_BackStackChanged;
 
@@ -153,6 +154,8 @@ namespace SecureDrive.Droid
                 mainActivity.FilePageView = mainActivity.LayoutInflater.Inflate(Resource.Layout.FilePage, this, false);
             }
 
+            // A view has one parent only: an earlier renderer still holding it gives it up first.
+            (mainActivity.FilePageView.Parent as ViewGroup)?.RemoveView(mainActivity.FilePageView);
             AddView(mainActivity.FilePageView);
 
             if (IsThereAnAppToTakePictures() == true)
@@ -162,13 +165,21 @@ namespace SecureDrive.Droid
         }
 
         /// <summary>
-        /// Only SendMail is removed here; the other subscriptions stay registered after detach.
+        /// Every subscription and the back stack handler are removed here, so a renderer created
+        /// again is the only one to handle them.
         /// </summary>
         protected override void OnDetachedFromWindow()
         {
             base.OnDetachedFromWindow();
 
+            MessagingCenter.Unsubscribe<BackgroundService>(this, "StartOperation");
+            MessagingCenter.Unsubscribe<BackgroundService>(this, "StopOperation");
+            MessagingCenter.Unsubscribe<BackgroundService>(this, "ExceptionOperation");
+            MessagingCenter.Unsubscribe<SharingPageUpdate>(this, "CancelSharing");
+            MessagingCenter.Unsubscribe<SharingPageDetail>(this, "CancelSharing");
+            MessagingCenter.Unsubscribe<SharingPageDetail>(this, "RenewSharing");
             MessagingCenter.Unsubscribe<FileCellDelegate>(this, "SendMail");
+            (Context as MainActivity).FragmentManager.BackStackChanged -= FragmentManager_BackStackChanged;
         }
 
         void reloadDataAfterOperation(MainActivity mainActivity)

@@ -9,6 +9,11 @@ namespace SecureDrive.Droid
     {
         protected override Android.Views.View GetCellCore(Xamarin.Forms.Cell item, Android.Views.View convertView, Android.Views.ViewGroup parent, Android.Content.Context context)
         {
+            // A recycled view emptied below for an empty-text cell can't show text again, so it is
+            // not reused.
+            if (convertView != null && convertView.Visibility == ViewStates.Gone)
+                convertView = null;
+
             var cell = base.GetCellCore(item, convertView, parent, context) as Android.Views.ViewGroup;
 
             // Cells with empty text are collapsed to zero size and emptied so they take no space

@@ -75,6 +75,17 @@ namespace SecureDrive.Droid
 			Alert_Android.CurrentContext = this;
 		}
 
+		protected override void OnDestroy ()
+		{
+			// A login activity created again subscribes anew, so this one's handlers go, and
+			// Instance lets go of it unless a newer one has taken its place.
+			MessagingCenter.Unsubscribe<LoginPage> (this, "Close");
+			MessagingCenter.Unsubscribe<SetPINActivity> (this, "CloseLogin");
+			if (instance == this)
+				instance = null;
+			base.OnDestroy ();
+		}
+
 		public override void OnBackPressed()
 		{
 			//Do Nothing.

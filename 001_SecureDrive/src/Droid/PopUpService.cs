@@ -98,8 +98,8 @@ namespace SecureDrive.Droid
                             // dialog still closes.
                             if (typedPage.NomeFileCartella.Text.Length > 0){
                                 typedPage.OnSalva(sender, args);
-                                imm.HideSoftInputFromWindow(editText.WindowToken, 0);
                             }
+                            imm.HideSoftInputFromWindow(editText.WindowToken, 0);
                         });
 
                         alert.SetTitle(typedPage.TestoHeader);
@@ -215,8 +215,8 @@ namespace SecureDrive.Droid
             }
         }
         /// <summary>
-        /// Dismisses every tracked dialog of every context but never removes them from the map;
-        /// errors are swallowed.
+        /// Dismisses every tracked dialog of every context and empties the map, so no dismissed
+        /// dialog or its activity is kept; errors are swallowed.
         /// </summary>
         public void DismissPopUp()
         {
@@ -232,6 +232,7 @@ namespace SecureDrive.Droid
                         {
                             dialog.Dismiss();
                         }
+                        dialogs.Clear();
                     } 
                     catch(Exception ex)
                     {

@@ -32,8 +32,8 @@ namespace SecureDrive.Droid
         private ImageView detailImage;
         private Bitmap myBitmap;
         /// <summary>
-        /// Set when a download starts and never cleared here, so each renderer runs at most one
-        /// download.
+        /// Set when a download starts and cleared only when it fails, so each renderer runs at most
+        /// one download at a time and none after one succeeded.
         /// </summary>
         bool imBusy;
 
@@ -48,7 +48,9 @@ namespace SecureDrive.Droid
             elementChanged(e);
 
             // Aggiorno il detailImage se si cambia e si ha la xml aperta
-            MessagingCenter.Subscribe<string>("Dettagli", "Refresh", (string p) =>
+            // Keyed by this renderer, and removed first so an element change does not add it twice.
+            MessagingCenter.Unsubscribe<string>(this, "Refresh");
+            MessagingCenter.Subscribe<string>(this, "Refresh", (string p) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {                    
@@ -113,7 +115,7 @@ namespace SecureDrive.Droid
                     footerSpazio.Visibility = ViewStates.Visible;
                     detailNotAvailable.Visibility = ViewStates.Visible;
                     // A rebuild adds a new handler to a fresh view, but imBusy still blocks a
-                    // second download.
+                    // second download while one runs or after one succeeded.
                     detailNotAvailable.Click += delegate (object sender, EventArgs ev)
                     {
                         SaveImage(Context, e.NewElement.FolderPath, e.NewElement.ItemKey, detailImage, detailNotAvailable, imgFile, iconDetail, labelDetail, progressBar);
@@ -161,8 +163,8 @@ namespace SecureDrive.Droid
             base.OnDetachedFromWindow();
             // Drops this renderer's Refresh handler; the image and bitmap are then released to
             // free native memory.
-            MessagingCenter.Unsubscribe<string>("Dettagli", "Refresh");
-            this.detailImage.SetImageBitmap(null);
+            MessagingCenter.Unsubscribe<string>(this, "Refresh");
+            this.detailImage?.SetImageBitmap(null);
             this.detailImage = null;
             
             if (myBitmap != null)
@@ -212,6 +214,10 @@ namespace SecureDrive.Droid
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                // On failure the link comes back, so the download can be tried again.
+                                imBusy = false;
+                                progressBar.Visibility = ViewStates.Gone;
+                                detailNotAvailable.Text = "Scarica e mostra Anteprima";
                                 Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(MainActivity.Instance);
 
                                 alert.SetTitle("Errore durante il download");
@@ -245,6 +251,10 @@ namespace SecureDrive.Droid
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                                // On failure the link comes back, so the download can be tried again.
+                                imBusy = false;
+                                progressBar.Visibility = ViewStates.Gone;
+                                detailNotAvailable.Text = "Scarica e mostra Anteprima";
                                 Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(MainActivity.Instance);
                                 alert.SetTitle("Errore durante il download");
                                 alert.SetNegativeButton("OK", (senderAlert, args) =>
@@ -296,6 +306,10 @@ namespace SecureDrive.Droid
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                // On failure the link comes back, so the download can be tried again.
+                                imBusy = false;
+                                progressBar.Visibility = ViewStates.Gone;
+                                detailNotAvailable.Text = "Scarica e mostra Anteprima";
                                 Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(MainActivity.Instance);
 
                                 alert.SetTitle("Errore durante il download");
@@ -336,6 +350,10 @@ namespace SecureDrive.Droid
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            // On failure the link comes back, so the download can be tried again.
+                            imBusy = false;
+                            progressBar.Visibility = ViewStates.Gone;
+                            detailNotAvailable.Text = "Scarica e mostra Anteprima";
                             Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(MainActivity.Instance);
 
                             alert.SetTitle("Errore durante il download");

@@ -23,8 +23,8 @@ namespace SecureDrive.Droid
 			{
 				var control = (global::Android.Widget.EditText)Control;
 
-				// This line will cause all the text to be selected whenever the user focuses on the inputbox
-				control.SetSelectAllOnFocus(true);
+				// Focus does not select all the text, so it keeps the name-only selection below
+				control.SetSelectAllOnFocus(false);
 
                 // Fargli selezionare tutto il nome prima del estensione
                 if (control.Text.IndexOf(".") > 0)

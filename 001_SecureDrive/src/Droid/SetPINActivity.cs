@@ -59,6 +59,13 @@ namespace SecureDrive.Droid
             Alert_Android.CurrentContext = this;
         }
 
+        protected override void OnDestroy()
+        {
+            // A PIN activity launched again subscribes anew, so this one's handler goes.
+            MessagingCenter.Unsubscribe<SetPINPage>(this, "Close");
+            base.OnDestroy();
+        }
+
         /// <summary>
         /// Back is ignored so the PIN setup cannot be dismissed without completing it.
         /// </summary>

@@ -162,7 +162,11 @@ namespace SecureDrive.Extensions
             IsPopupVisible = false;
             if (Device.OS == TargetPlatform.iOS)
             {
-                dismissPopUp(instance);
+                // Queued as ShowPopup's layout swap is, so it runs after a show still waiting.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    dismissPopUp(instance);
+                });
             }
 
             if (Device.OS == TargetPlatform.Android)
