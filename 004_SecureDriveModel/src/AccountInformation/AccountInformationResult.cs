@@ -36,7 +36,7 @@ namespace SecureDrive.Model.AccountInformation
 				{
 					return 0;
 				}
-				return Math.Round((decimal)used_space / (decimal)max_quota * (decimal)100, 2);
+				return Math.Round((decimal)used_space / (decimal)max_quota * 100, 2);
 			}
 		}
 	}

@@ -48,9 +48,7 @@ namespace SecureDrive.Model.FileList
                     if (list[i].key == TOPSECRETAREA)
                     {
                         List<File> aux = new List<File>();
-                        File aux2 = new File();
-                        aux2 = list[i];
-                        aux.Add(aux2);
+                        aux.Add(list[i]);
                         list.RemoveAt(i);
                         result.AddRange(aux);
                     }
@@ -80,9 +78,7 @@ namespace SecureDrive.Model.FileList
                     if (list[i].key == TOPSECRETAREA)
                     {
                         List<File> aux = new List<File>();
-                        File aux2 = new File();
-                        aux2 = list[i];
-                        aux.Add(aux2);
+                        aux.Add(list[i]);
                         list.RemoveAt(i);
                         result.AddRange(aux);
                     }
@@ -111,9 +107,7 @@ namespace SecureDrive.Model.FileList
                     if (list[i].key == TOPSECRETAREA)
                     {
                         List<File> aux = new List<File>();
-                        File aux2 = new File();
-                        aux2 = list[i];
-                        aux.Add(aux2);
+                        aux.Add(list[i]);
                         list.RemoveAt(i);
                         result.AddRange(aux);
                     }
@@ -139,9 +133,7 @@ namespace SecureDrive.Model.FileList
                     if (list[i].key == TOPSECRETAREA)
                     {
                         List<File> aux = new List<File>();
-                        File aux2 = new File();
-                        aux2 = list[i];
-                        aux.Add(aux2);
+                        aux.Add(list[i]);
                         list.RemoveAt(i);
                         result.AddRange(aux);
                     }
@@ -239,8 +231,6 @@ namespace SecureDrive.Model.FileList
         /// <param name="basefolder"></param>
         public List<File> GetSearchedList(string filter,string basefolder)
         {
-            List<File> SearchedFiles = new List<File>();
-
             // Filter all the file/folder key by the filter text.
             // Get only those that are from the base folder.
             List<File> List = files_list.Where(file => file.key.StartsWith(basefolder) && GetFileName(file.key).Contains(filter.ToLower().Trim())).OrderBy(file => file.key).ToList();
@@ -255,9 +245,7 @@ namespace SecureDrive.Model.FileList
                 if (list[i].key == TOPSECRETAREA)
                 {
                     List<File> aux = new List<File>();
-                    File aux2 = new File();
-                    aux2 = list[i];
-                    aux.Add(aux2);
+                    aux.Add(list[i]);
                     list.RemoveAt(i);
                     result.AddRange(aux);
                 }
