@@ -100,7 +100,7 @@ namespace SecureDrive.Api.Manager
             return Send<object>(method, path, body, (status, text) => null);
         }
 
-        private static string Q(string value)
+        private static string Escape(string value)
         {
             return Uri.EscapeDataString(value ?? "");
         }
@@ -202,7 +202,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult<Classes.FileList.FileList> GetFilesList(IFileListParams fileListParams)
         {
-            return Send<Classes.FileList.FileList>(Method.GET, "api/files?path=" + Q(fileListParams.path) + "&depth=" + fileListParams.depth);
+            return Send<Classes.FileList.FileList>(Method.GET, "api/files?path=" + Escape(fileListParams.path) + "&depth=" + fileListParams.depth);
         }
 
         public IApiResult<List<Classes.ClientList.Client>> GetClientList(bool include_unlinked)
@@ -217,7 +217,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult<FileCountResponse> GetFileCount(string path = "/")
         {
-            return Send<FileCountResponse>(Method.GET, "api/files/count?path=" + Q(path));
+            return Send<FileCountResponse>(Method.GET, "api/files/count?path=" + Escape(path));
         }
 
         public IApiResult<SearchList> Search(ISearchParams searchListParams)
@@ -274,12 +274,12 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult<object> GetCommitRecovery(string commit_data_id)
         {
-            return Send<object>(Method.POST, "api/commit/" + Q(commit_data_id) + "/recovery", null, ReadCommit);
+            return Send<object>(Method.POST, "api/commit/" + Escape(commit_data_id) + "/recovery", null, ReadCommit);
         }
 
         public IApiResult<RobohashResponse> GetRobohash(string hash)
         {
-            return Send<RobohashResponse>(Method.GET, "api/robohash/" + Q(hash));
+            return Send<RobohashResponse>(Method.GET, "api/robohash/" + Escape(hash));
         }
 
         public IApiResult<EncryptionSystemResponse> SetupEncryptionSystem(ISetupEncryptionSystemParams setupEncryptionSystemParams)
@@ -314,7 +314,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult<PublicSharingEntryResponse> GetPublicShareEntity(string share_id)
         {
-            return Send<PublicSharingEntryResponse>(Method.GET, "api/shares/" + Q(share_id));
+            return Send<PublicSharingEntryResponse>(Method.GET, "api/shares/" + Escape(share_id));
         }
 
         public IApiResult<PublicShareResponse> CreatePublicShare(IPublicShareInput param)
@@ -324,7 +324,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult UpdatePublicShare(string share_id, IUpdatePublicShareInput param)
         {
-            return Send(Method.PUT, "api/shares/" + Q(share_id), new { param.shared_enc_dek, param.duration });
+            return Send(Method.PUT, "api/shares/" + Escape(share_id), new { param.shared_enc_dek, param.duration });
         }
 
         public IApiResult<List<PublicShareFile>> GetListPublicShares()
@@ -334,7 +334,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult DeletePublicShare(string share_id)
         {
-            return Send(Method.DELETE, "api/shares/" + Q(share_id));
+            return Send(Method.DELETE, "api/shares/" + Escape(share_id));
         }
 
         public IApiResult DeleteAllExpiredPublicShare()
@@ -349,7 +349,7 @@ namespace SecureDrive.Api.Manager
 
         public IApiResult SendPublicSharingLinkMail(string share_id, IShareMailInput param)
         {
-            return Send(Method.POST, "api/shares/" + Q(share_id) + "/mail", new { param.recipients, param.message });
+            return Send(Method.POST, "api/shares/" + Escape(share_id) + "/mail", new { param.recipients, param.message });
         }
 
         public void ClearCookies()

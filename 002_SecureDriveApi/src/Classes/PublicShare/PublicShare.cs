@@ -21,9 +21,9 @@ namespace SecureDrive.Api.Classes.PublicShare
         public string GetDateFromTimeStamp(double timestamp)
         {
             // The epoch is built with an unspecified kind, so ToLocalTime treats it as UTC.
-            DateTime now = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            now = now.AddSeconds(System.Math.Round(timestamp / 1000));
-            var day = now.ToLocalTime();
+            DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            dtDateTime = dtDateTime.AddSeconds(System.Math.Round(timestamp / 1000));
+            var day = dtDateTime.ToLocalTime();
             return day.ToString("dd MMM");
         }
     }
