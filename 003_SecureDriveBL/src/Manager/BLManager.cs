@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Net;
 using SecureDrive.BL.Classes;
 using SecureDrive.BL.Interfaces;
 using SecureDrive.Api;
@@ -302,7 +303,7 @@ namespace SecureDrive.BL.Manager
             param.path = input.Path;
             param.depth = input.Depth;
             IApiResult<Api.Classes.FileList.FileList> result = apiClient.GetFilesList(param);
-            if ((int)result.ResponseHttpStatusCode == 503)
+            if (result.ResponseHttpStatusCode == HttpStatusCode.ServiceUnavailable)
             {
                 TryToFindAndRecoverCommit();
             }
@@ -429,7 +430,7 @@ namespace SecureDrive.BL.Manager
                     if (result.Result == false)
                     {
 
-                        if ((int)result.ResponseHttpStatusCode == 401)
+                        if (result.ResponseHttpStatusCode == HttpStatusCode.Unauthorized)
                         {
                             IsDisconnected = true;
                         }
@@ -458,7 +459,7 @@ namespace SecureDrive.BL.Manager
                     if (result.Result == false)
                     {
 
-                        if ((int)result.ResponseHttpStatusCode == 401)
+                        if (result.ResponseHttpStatusCode == HttpStatusCode.Unauthorized)
                         {
                             IsDisconnected = true;
                         }
@@ -578,12 +579,12 @@ namespace SecureDrive.BL.Manager
                 
             svContext = GetLastBasis();
 
-            if ((int)svContext.ResponseHttpStatusCode == 200)
+            if (svContext.ResponseHttpStatusCode == HttpStatusCode.OK)
             {
                 return Model.Enum.ConnectedStatusEnum.CONNECTED;
             }
             else
-            if ((int)svContext.ResponseHttpStatusCode == 401)
+            if (svContext.ResponseHttpStatusCode == HttpStatusCode.Unauthorized)
             {
                 return Model.Enum.ConnectedStatusEnum.DISCONNECTED;
             }
@@ -909,20 +910,20 @@ namespace SecureDrive.BL.Manager
         {
             IApiResult<Api.Classes.DownloadTokenResponse> result = null;
             result = apiClient.GetDownloadToken(object_key);
-            BLResult<Model.DownloadToken.DownloadTokenResult> rsearch = new BLResult<Model.DownloadToken.DownloadTokenResult>() { Message = result.Message, Result = result.Result, ResponseHttpStatusCode = result.ResponseHttpStatusCode};
+            BLResult<Model.DownloadToken.DownloadTokenResult> returnValue = new BLResult<Model.DownloadToken.DownloadTokenResult>() { Message = result.Message, Result = result.Result, ResponseHttpStatusCode = result.ResponseHttpStatusCode};
             if (result.ResponseData != null)
             {
-                rsearch.Data = new Model.DownloadToken.DownloadTokenResult();
+                returnValue.Data = new Model.DownloadToken.DownloadTokenResult();
 
-                rsearch.Data.download_url = result.ResponseData.download_url;
-                rsearch.Data.encryption_iv = result.ResponseData.encryption_iv;
-                rsearch.Data.encryption_dek = result.ResponseData.encryption_dek;
-                rsearch.Data.expires = result.ResponseData.expires;
-                rsearch.Data.proof = new Model.DownloadToken.ProofOfIntegrity();
-                rsearch.Data.proof.expected_basis = result.ResponseData.proof.expected_basis;
-                rsearch.Data.proof.operation = result.ResponseData.proof.operation;
-                rsearch.Data.proof.pathname = result.ResponseData.proof.pathname;
-                rsearch.Data.proof.proofpaths = new Dictionary<string, List<Model.DownloadToken.ProofNode>>();
+                returnValue.Data.download_url = result.ResponseData.download_url;
+                returnValue.Data.encryption_iv = result.ResponseData.encryption_iv;
+                returnValue.Data.encryption_dek = result.ResponseData.encryption_dek;
+                returnValue.Data.expires = result.ResponseData.expires;
+                returnValue.Data.proof = new Model.DownloadToken.ProofOfIntegrity();
+                returnValue.Data.proof.expected_basis = result.ResponseData.proof.expected_basis;
+                returnValue.Data.proof.operation = result.ResponseData.proof.operation;
+                returnValue.Data.proof.pathname = result.ResponseData.proof.pathname;
+                returnValue.Data.proof.proofpaths = new Dictionary<string, List<Model.DownloadToken.ProofNode>>();
 
 
                 foreach (string key in result.ResponseData.proof.proofpaths.Keys)
@@ -931,7 +932,7 @@ namespace SecureDrive.BL.Manager
                     
                     List<Model.DownloadToken.ProofNode> tmpnode = new List<Model.DownloadToken.ProofNode>();
 
-                    rsearch.Data.proof.proofpaths.Add(key, tmpnode);
+                    returnValue.Data.proof.proofpaths.Add(key, tmpnode);
 
                     foreach (SecureDrive.Api.Classes.Proof.ProofNode node in result.ResponseData.proof.proofpaths[key])
                     {
@@ -961,18 +962,18 @@ namespace SecureDrive.BL.Manager
 
                 }
 
-                rsearch.Data.proof.CreateSkipLists();
+                returnValue.Data.proof.CreateSkipLists();
 
-                rsearch.Data.actions = Model.DownloadToken.DownloadTokenActions.OK;
+                returnValue.Data.actions = Model.DownloadToken.DownloadTokenActions.OK;
                 
                 
-                rsearch.Data.file = http.DownloadFile(rsearch.Data.download_url);
+                returnValue.Data.file = http.DownloadFile(returnValue.Data.download_url);
 
-                if (rsearch.Data.file == null)
+                if (returnValue.Data.file == null)
                 {
-                    rsearch.Result = false;
-                    rsearch.Message = "Il download è fallito";
-                    return rsearch;
+                    returnValue.Result = false;
+                    returnValue.Message = "Il download è fallito";
+                    return returnValue;
                 }
 
             }
@@ -982,7 +983,7 @@ namespace SecureDrive.BL.Manager
 
             
 
-            return rsearch;
+            return returnValue;
         }
 
         /// <summary>
@@ -1354,9 +1355,7 @@ namespace SecureDrive.BL.Manager
                     string saltString = Convert.ToBase64String(crypto.HashBytes(Encoding.UTF8.GetBytes(param.sharing_password)));
                     byte[] PassKey = crypto.Pbkdf2(param.sharing_password, saltString);
 
-                    byte[] encryptData2 = crypto.Encrypt(decryptedKey, PassKey, null);
-
-                    publicShareInput.shared_enc_dek = encryptData2;
+                    publicShareInput.shared_enc_dek = crypto.Encrypt(decryptedKey, PassKey, null);
                 }
             }
             IApiResult<Api.Classes.PublicShareResponse> result = null;
@@ -1392,9 +1391,7 @@ namespace SecureDrive.BL.Manager
                     string saltString = Convert.ToBase64String(this.crypto.HashBytes(Encoding.UTF8.GetBytes(param.sharing_password)));
                     byte[] PassKey = crypto.Pbkdf2(param.sharing_password, saltString);
 
-                    byte[] encryptData2 = crypto.Encrypt(decryptedKey, PassKey, null);
-
-                    publicShareInput.shared_enc_dek = encryptData2;
+                    publicShareInput.shared_enc_dek = crypto.Encrypt(decryptedKey, PassKey, null);
                 }
             }
 
@@ -1852,12 +1849,12 @@ namespace SecureDrive.BL.Manager
             IBLResult returnValue = new BLResult();
             IBLResult<Model.ENC_MK.ENC_MKResult> result = GetENC_MK();
             returnValue.Result = result.Result;
-            if ((int)result.ResponseHttpStatusCode == 404)
+            if (result.ResponseHttpStatusCode == HttpStatusCode.NotFound)
             {
                 returnValue.Message = "Il sistema di cifratura non è inizializzato";
             }
 
-            if ((int)result.ResponseHttpStatusCode == 200)
+            if (result.ResponseHttpStatusCode == HttpStatusCode.OK)
             {
                 returnValue.Message = "Il sistema di cifratura è inizializzato";
             }
@@ -1900,9 +1897,7 @@ namespace SecureDrive.BL.Manager
 
             SecureDrive.Model.Encryption.SetupEncryptionSystemParams setupEncryptionSystemParams = new Model.Encryption.SetupEncryptionSystemParams();
             setupEncryptionSystemParams.enc_keychain = Convert.ToBase64String(ENC_KeyChain_bytes);
-            string retStr_ENC_MK_bytes = Convert.ToBase64String(ENC_MK_bytes);
-
-            setupEncryptionSystemParams.enc_mk = retStr_ENC_MK_bytes;
+            setupEncryptionSystemParams.enc_mk = Convert.ToBase64String(ENC_MK_bytes);
 
             IBLResult<Model.Encryption.EncryptionSystemResult> result = BLManager.Instance.SetupEncryptionSystem(setupEncryptionSystemParams);
             if (result.Result == true)
