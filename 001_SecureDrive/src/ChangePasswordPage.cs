@@ -121,7 +121,6 @@ namespace SecureDrive
         void OnStackSizeChanged(object sender, EventArgs args)
         {
             Double width = panelPassword.Width;
-            Double height = panelPassword.Height;
 
             // Two units narrower than the panel. For example, a panel 300 wide gives a button 298
             // wide.

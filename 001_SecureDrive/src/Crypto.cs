@@ -26,11 +26,10 @@ namespace SecureDrive
 
         public string ExportPEM(string PublicKey)
         {
-            string body = PublicKey;
             StringBuilder pem = new StringBuilder("-----BEGIN PUBLIC KEY-----\n");
-            for (int i = 0; i < body.Length; i += 64)
+            for (int i = 0; i < PublicKey.Length; i += 64)
             {
-                pem.Append(body, i, Math.Min(64, body.Length - i)).Append('\n');
+                pem.Append(PublicKey, i, Math.Min(64, PublicKey.Length - i)).Append('\n');
             }
             return pem.Append("-----END PUBLIC KEY-----\n").ToString();
         }

@@ -85,7 +85,6 @@ namespace SecureDrive
         void OnStackSizeChanged(object sender, EventArgs args)
         {
             var width = StrutturaPagina.Width;
-            var heigth = StrutturaPagina.Height;
             NomeFileCartella.WidthRequest = width - 20;
         }
 

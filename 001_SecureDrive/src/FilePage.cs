@@ -484,9 +484,8 @@ namespace SecureDrive
                         var resultGet = BL.Manager.BLManager.Instance.GetPublicShareFile(file.sharedId);
                         string link;
 
-                        // Cast to the non-generic result to read the success flag. On failure, the
-                        // throw goes to the catch below, which shows the error.
-                        if (((IBLResult)resultGet).Result.Value)
+                        // On failure, the throw goes to the catch below, which shows the error.
+                        if (resultGet.Result.Value)
                         {
                             shareId = resultGet.Data.id;
                         }

@@ -403,7 +403,7 @@ namespace SecureDrive
                 if (mail == String.Empty)
                     continue;
 
-                if (!rgx.Match(mail.ToString()).Success)
+                if (!rgx.Match(mail).Success)
                 {
                     /* messagio di alert in caso di email non corretta */
                     if (splitMails.Length == 1)
@@ -496,18 +496,17 @@ namespace SecureDrive
             {
                 try
                 {
-                    DateTime durata = DateTime.Now;
+                    DateTime adesso = DateTime.Now;
                     // Now minus the end moment is negative for a future end, so it is negated
                     // below. For example, an end two hours ahead gives 7200.
-                    TimeSpan difference = durata.Subtract(new DateTime(giornoCondivisione.Date.Year, giornoCondivisione.Date.Month, giornoCondivisione.Date.Day, oraCondivisione.Time.Hours, oraCondivisione.Time.Minutes, oraCondivisione.Time.Seconds));
-                    // The value is the duration in seconds, despite the variable name; Convert
-                    // rounds the fractional seconds.
-                    var totalDays = Convert.ToInt64(difference.TotalSeconds * -1);
+                    TimeSpan difference = adesso.Subtract(new DateTime(giornoCondivisione.Date.Year, giornoCondivisione.Date.Month, giornoCondivisione.Date.Day, oraCondivisione.Time.Hours, oraCondivisione.Time.Minutes, oraCondivisione.Time.Seconds));
+                    // The duration in seconds; Convert rounds the fractional seconds.
+                    var durata = Convert.ToInt64(difference.TotalSeconds * -1);
                    
 
                     var sharingparams = new CreatePublicShareParams();
                     sharingparams.pathname = completePathFileName;
-                    sharingparams.duration = totalDays;
+                    sharingparams.duration = durata;
                     sharingparams.sharing_password = pswd;
 
                     var mailparams = new ShareMailParams();
@@ -533,14 +532,14 @@ namespace SecureDrive
                     
                     // Keeps only non-empty addresses, without the spaces around them; an empty
                     // field gives an empty recipient list, not one blank entry.
-                    var ArrayNull = new List<string>();
+                    var destinatari = new List<string>();
                     foreach (var s in indirizziMail)
                     {
                         if(s.Trim()!=String.Empty)
-                            ArrayNull.Add(s.Trim());
+                            destinatari.Add(s.Trim());
                     }
 
-                    mailparams.recipients = ArrayNull;
+                    mailparams.recipients = destinatari;
                     mailparams.message = messaggio.Text;
 
                     // The caller blocks this background thread on the result; a false value

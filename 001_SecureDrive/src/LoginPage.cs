@@ -430,7 +430,7 @@ namespace SecureDrive
 								 // A 412 on the challenge request means the server no longer
 								 // recognises this device. All local rows, including the key pair
 								 // and PIN, are erased so the next login links a new key.
-								 if ((int)resChallenge.ResponseHttpStatusCode == (int)HttpStatusCode.PreconditionFailed)
+								 if (resChallenge.ResponseHttpStatusCode == HttpStatusCode.PreconditionFailed)
 								 {
 									 Device.BeginInvokeOnMainThread(() =>
 								 {

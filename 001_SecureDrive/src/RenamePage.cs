@@ -151,10 +151,7 @@ namespace SecureDrive
 
 		void OnStackSizeChanged (object sender, EventArgs args)
 		{
-			var ww = StrutturaPagina.Width;
-			var wh = StrutturaPagina.Height;
-
-			NomeFileCartella.WidthRequest = ww-20;
+			NomeFileCartella.WidthRequest = StrutturaPagina.Width-20;
 		}
 
 

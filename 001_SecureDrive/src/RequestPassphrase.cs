@@ -32,7 +32,7 @@ namespace SecureDrive
             };
 
                     
-            Label newUsernameLabel = new Label()
+            Label passphraseLabel = new Label()
             {
                 Text = "Inserisci il codice di cifratura",
                 XAlign = Xamarin.Forms.TextAlignment.Center
@@ -66,7 +66,7 @@ namespace SecureDrive
 			confirm.Clicked += confirm_Clicked;
 			
 			
-			mainStack.Children.Add(newUsernameLabel);
+			mainStack.Children.Add(passphraseLabel);
 			        
 			mainStack.Children.Add(cryptoOut);
 
@@ -115,9 +115,7 @@ namespace SecureDrive
 			if (result != null && result.Result != null && result.Result.Value)
 			{
 
-				String st = Convert.ToBase64String (BLManager.Instance.MK);
-
-				item.MK = st;
+				item.MK = Convert.ToBase64String (BLManager.Instance.MK);
 
 				App.Database.SaveItem (item);
 

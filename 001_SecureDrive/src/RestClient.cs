@@ -52,9 +52,7 @@ namespace SecureDrive
 
                 // A non-success status or a network error is logged, and null is returned instead
                 // of throwing.
-                var _byte=httpClient.GetByteArrayAsync(Url).Result;
-
-                return _byte;
+                return httpClient.GetByteArrayAsync(Url).Result;
             }
             catch(Exception ex)
             {

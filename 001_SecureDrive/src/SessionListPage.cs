@@ -133,13 +133,11 @@ namespace SecureDrive
 			/// </summary>
 			public static List<Session> ListaSessioniClass()
 			{
-				List<Session> ls = new List<Session> {
+				return new List<Session> {
 					new Session("Sessione Attuale","SecureDrive per Android","Roma,RM","iphone.png","local.png"),
 					new Session("Safari su MaxOSX","MaxOSX","Roma,RM","mac.png","local.png"),
 					new Session("SecureDrive Client","Windows","Roma,RM","windows_pc.png","local.png")
 				};
-
-				return ls;
 			}
 		}
 	}

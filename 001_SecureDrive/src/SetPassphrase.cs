@@ -10,7 +10,7 @@ namespace SecureDrive
 {
 	/// <summary>
 	/// This page is used twice: the first pass stores the typed passphrase in App.Passphrase, and
-	/// the second, with showRetypePIN set to true, has to match it before encryption is set up.
+	/// the second, with showRetype set to true, has to match it before encryption is set up.
 	/// </summary>
 	public class SetPassphrase : ContentPage
 	{
@@ -23,10 +23,10 @@ namespace SecureDrive
 		/// </summary>
 		private bool imBusy;
 
-		public SetPassphrase(bool showRetypePIN)
+		public SetPassphrase(bool showRetype)
 		{
 			App.CurrentPage = CurrentPageEnum.Passphrase;
-			this.retype = showRetypePIN;
+			this.retype = showRetype;
 
 			Padding = new Thickness(20);
 			BackgroundColor = Color.FromHex("E7E7E7");
@@ -40,7 +40,7 @@ namespace SecureDrive
 				Spacing = 20
 			};
 
-			Label l1 = new Label
+			Label labelPassphrase = new Label
 			{
 				Font = Font.SystemFontOfSize(NamedSize.Large, FontAttributes.Bold),
 				Text = "Imposta il codice di cifratura",
@@ -49,26 +49,26 @@ namespace SecureDrive
 
 			RelativeLayout passphraseRelativeLayout = new RelativeLayout();
 
-			Label l2 = new Label
+			Label info = new Label
 			{
 				Text = "Il codice di cifratura ti verrà richiesto ogni volta che accederai alla cartella " + FolderSecure
 			};
 
-			Label l3 = new Label
+			Label insPassphrase = new Label
 			{
-				Text = showRetypePIN ? "Ripeti" : "Inserisci"
+				Text = showRetype ? "Ripeti" : "Inserisci"
 			};
 
-			passphraseRelativeLayout.Children.Add(l2,
+			passphraseRelativeLayout.Children.Add(info,
 				Constraint.Constant(0),
 				Constraint.Constant(10));
 
-			passphraseRelativeLayout.Children.Add(l3,
-				Constraint.RelativeToView(l2, (parent, view) =>
+			passphraseRelativeLayout.Children.Add(insPassphrase,
+				Constraint.RelativeToView(info, (parent, view) =>
 			   {
 				   return 0;
 			   }),
-				Constraint.RelativeToView(l2, (parent, view) =>
+				Constraint.RelativeToView(info, (parent, view) =>
 			 {
 				 // Puts the prompt 20 units below the description, and the entry goes 20 below the
 				 // prompt in the same way.
@@ -83,11 +83,11 @@ namespace SecureDrive
 			};
 			passphraseEntryStackLayout.Children.Add(this.passphrase);
 			passphraseRelativeLayout.Children.Add(passphraseEntryStackLayout,
-				Constraint.RelativeToView(l3, (parent, view) =>
+				Constraint.RelativeToView(insPassphrase, (parent, view) =>
 			  {
 				  return 0;
 			  }),
-				Constraint.RelativeToView(l3, (parent, view) =>
+				Constraint.RelativeToView(insPassphrase, (parent, view) =>
 			{
 				return view.Y + view.Height + 20;
 			}));
@@ -102,7 +102,7 @@ namespace SecureDrive
 			};
 			confirm.Clicked += confirm_Clicked;
 
-			mainStackLayout.Children.Add(l1);
+			mainStackLayout.Children.Add(labelPassphrase);
 			mainStackLayout.Children.Add(passphraseRelativeLayout);
 			mainStackLayout.Children.Add(confirm);
 
@@ -166,10 +166,8 @@ namespace SecureDrive
 						// setup succeeds.
 						if(result != null && result.Result != null && result.Result == true)
 						{
-							string MKString = Convert.ToBase64String(BLManager.Instance.MK);
-
 							var appVariable = App.Database.GetFirstItem();
-							appVariable.MK = MKString;
+							appVariable.MK = Convert.ToBase64String(BLManager.Instance.MK);
 							App.Database.SaveItem(appVariable);
 
 							if (App.CurrentFile != null)

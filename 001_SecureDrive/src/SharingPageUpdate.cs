@@ -101,7 +101,7 @@ namespace SecureDrive
 
             // The last path segment of the key becomes the displayed name. A key ending in '/'
             // gives an empty name.
-            fileName = split[split.Length - 1].ToString();
+            fileName = split[split.Length - 1];
 
             // A file counts as top secret only when the first segment of its key equals
             // App.FolderSecure. Such files need a non-empty password before an update is allowed.
