@@ -24,7 +24,7 @@ namespace SecureDrive.Droid
 
             try
             {
-                var connectivityManager = (ConnectivityManager)((Context)MainActivity.Instance).GetSystemService(Android.Content.Context.ConnectivityService);
+                var connectivityManager = (ConnectivityManager)MainActivity.Instance.GetSystemService(Android.Content.Context.ConnectivityService);
                 var activeConnection = connectivityManager.ActiveNetworkInfo;
                 if ((activeConnection != null) && activeConnection.IsConnected)
                 {

@@ -190,13 +190,13 @@ namespace SecureDrive.Droid
             }
             else if (position == 0 && item.isBack)
             {
-                string[] x = item.etag.Split('/');
-                CustomKeyName = x[x.Length-1].ToString();
+                string[] etagSegments = item.etag.Split('/');
+                CustomKeyName = etagSegments[etagSegments.Length-1];
                 _folderLevel = item.folderLevel;
             }
             else
             {
-                CustomKeyName = CustomKey[CustomKey.Length-1].ToString();
+                CustomKeyName = CustomKey[CustomKey.Length-1];
             }
 
             // check if the current file item is selected
@@ -417,8 +417,7 @@ namespace SecureDrive.Droid
                             RootFiles.Remove(file);
                             NotifyDataSetChanged();
 
-                            var a = MainActivity.Instance;
-                            a.setVisibilityEmptyView(Resource.String.shares_empty_view);
+                            MainActivity.Instance.setVisibilityEmptyView(Resource.String.shares_empty_view);
                         });
                     }
                 });
@@ -608,15 +607,15 @@ namespace SecureDrive.Droid
                 // The selection is mirrored into FileListResult.files_list, adding the entry if it
                 // is not there yet, so multi-select actions see it.
                 curFile.setSelected(!curFile.isSelected());
-                var a = ((MainActivity)_context).FileListAdapter.RootFiles.Where(f => f.key == curFile.key).FirstOrDefault();
-                var b = MainActivity.Instance.FileListAdapter.FileListResult.files_list.Where(f=>f.key == curFile.key).FirstOrDefault();
-                if (b == null)
+                var rowFile = ((MainActivity)_context).FileListAdapter.RootFiles.Where(f => f.key == curFile.key).FirstOrDefault();
+                var listedFile = MainActivity.Instance.FileListAdapter.FileListResult.files_list.Where(f=>f.key == curFile.key).FirstOrDefault();
+                if (listedFile == null)
                 {
-                    MainActivity.Instance.FileListAdapter.FileListResult.files_list.Add(a);
+                    MainActivity.Instance.FileListAdapter.FileListResult.files_list.Add(rowFile);
                 }
                 else
                 {
-                    b.setSelected(curFile.isSelected());
+                    listedFile.setSelected(curFile.isSelected());
                 }
                 setCount();
                 SetActionMode();
@@ -667,7 +666,7 @@ namespace SecureDrive.Droid
             {
                 if (ActionMode == null) // if getActionMode is null, then user has selected only 1 file to be deleted/moved
                 {
-                    ActionMode = ((Android.App.Activity)(MainActivity)_context).StartActionMode(new ActionModeMultiSelection(_context));
+                    ActionMode = ((MainActivity)_context).StartActionMode(new ActionModeMultiSelection(_context));
                 }
                 isActionModeEnabled = true;
                 if (((MainActivity)_context).FileListAdapter.FileListResult.files_list.Where(item => item.IsFolder() && item.isSelected()).Count() == 0)

@@ -168,7 +168,7 @@ namespace SecureDrive.Droid
             MainActivity.Instance.instanceFragment = (FileListFragment)MainActivity.Instance.FragmentManager.FindFragmentById(Resource.Id.contentFrame);
             if (!GetItemList.IsLocked)
             {
-                var task = new GetItemList(MainActivity.Instance.instanceFragment, MainActivity.Instance, FilePageRenderer.Page).Execute(MainActivity.Instance.FolderLevel, "");
+                new GetItemList(MainActivity.Instance.instanceFragment, MainActivity.Instance, FilePageRenderer.Page).Execute(MainActivity.Instance.FolderLevel, "");
             }
         }
 

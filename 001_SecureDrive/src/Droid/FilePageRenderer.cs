@@ -119,7 +119,7 @@ namespace SecureDrive.Droid
 
                             });
 
-                            var ciao = dialog.Show();
+                            dialog.Show();
                         });
                         return;
                     }
@@ -194,7 +194,7 @@ namespace SecureDrive.Droid
             Device.BeginInvokeOnMainThread(() =>
             {
                 mainActivity.operationsLoading = false;
-                var task = new GetItemList(MainActivity.Instance.instanceFragment, MainActivity.Instance, Page).Execute(MainActivity.Instance.FolderLevel, "");
+                new GetItemList(MainActivity.Instance.instanceFragment, MainActivity.Instance, Page).Execute(MainActivity.Instance.FolderLevel, "");
             });
         }
 

@@ -20,8 +20,7 @@ namespace SecureDrive.Droid
             ImageView image = view?.FindViewById<ImageView>(Resource.Id.FolderImage);
             if (image == null)
             {
-                var layoutinflater = (((context as Android.App.Activity).LayoutInflater)).Inflate(Resource.Layout.FolderRowViewTablet, null);
-                view = layoutinflater;
+                view = (context as Android.App.Activity).LayoutInflater.Inflate(Resource.Layout.FolderRowViewTablet, null);
                 image = view.FindViewById<ImageView>(Resource.Id.FolderImage);
             }
 

@@ -89,7 +89,7 @@ namespace SecureDrive.Droid
                     }
                     if (ok)
                     {
-                        var task = new GetItemList(_instanceFragment, _context, _page).Execute(MainActivity.Instance.FolderLevel, "");
+                        new GetItemList(_instanceFragment, _context, _page).Execute(MainActivity.Instance.FolderLevel, "");
                     }
                     return;
                 case -2:
@@ -200,26 +200,26 @@ namespace SecureDrive.Droid
         /// </summary>
         private void setVisibilityEmptyView()
         {
-            var textView = 0;
-            var multiplier = 0;
+            var emptyTextId = 0;
+            var numberLinesToShow = 0;
 
             if (_context.ShowAllFiles)
             {
-                textView = Resource.String.files_empty_view;
-                multiplier = 1;
+                emptyTextId = Resource.String.files_empty_view;
+                numberLinesToShow = 1;
             }
             else if (_context.ShowAllFiles == false || _context.FolderLevel == "")
             {
-                multiplier = 0;
+                numberLinesToShow = 0;
                 if(_context.ShowAllFiles == false)
                 {
-                    textView = Resource.String.shares_empty_view;
+                    emptyTextId = Resource.String.shares_empty_view;
                 }
             }
 
-            _instanceFragment.txtView.SetText(textView);
+            _instanceFragment.txtView.SetText(emptyTextId);
 
-            if(_context.FileListAdapter.Count <= multiplier )
+            if(_context.FileListAdapter.Count <= numberLinesToShow )
             {
                 _context.instanceFragment.txtView.Visibility = ViewStates.Visible;
             }
@@ -293,7 +293,7 @@ namespace SecureDrive.Droid
                 {
                     Device.BeginInvokeOnMainThread(() =>
                    {
-                       var task = new GetItemList(_context.instanceFragment, _context, FilePageRenderer.Page).Execute(MainActivity.Instance.FolderLevel, "");
+                       new GetItemList(_context.instanceFragment, _context, FilePageRenderer.Page).Execute(MainActivity.Instance.FolderLevel, "");
                    });
                 });
             }

@@ -166,14 +166,14 @@ namespace SecureDrive.Droid
                 DontShowLogin = !DontShowLogin;
                 if (instanceFragment == null)
                 {
-                    Xamarin.Forms.Page MasterDetailPage;
+                    Xamarin.Forms.Page page;
 
                     if (isLogin)
                     {
-                        MasterDetailPage = App.GetLoginPage(this);
+                        page = App.GetLoginPage(this);
                         App.NeedStopService = false;
                         App.RefreshFileList = false;
-                        base.SetPage(MasterDetailPage);
+                        base.SetPage(page);
 
                     }
                     else
@@ -183,8 +183,8 @@ namespace SecureDrive.Droid
                         this.EventDelegate.BLManager = fp.Delegate.BLManager = BLManager.Instance;
                         App.RefreshFileList = true;
                         App.CurrentPage = App.CurrentPageEnum.FilePage;
-                        MasterDetailPage = App.GetFilePage(fp);
-                        base.SetPage(MasterDetailPage);
+                        page = App.GetFilePage(fp);
+                        base.SetPage(page);
                     }
                 }
             }
@@ -463,13 +463,12 @@ namespace SecureDrive.Droid
                 {
                     if (Instance.FileListAdapter != null && (Instance.FileListAdapter.FileListResult != null && Instance.FileListAdapter.FileListResult.last_commit != null))
                     {
-                        var actionBar = _actionBar;
                         // last_commit.date is taken as Unix seconds. For example, 86400 gives 2
                         // January 1970 UTC before the conversion to local time.
                         var lastCommitDate = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                         lastCommitDate = lastCommitDate.AddSeconds(FileListAdapter.FileListResult.last_commit.date);
                         lastCommitDate = lastCommitDate.ToLocalTime();
-                        actionBar.Subtitle = "Ultima modifica: " + lastCommitDate.ToShortDateString();
+                        _actionBar.Subtitle = "Ultima modifica: " + lastCommitDate.ToShortDateString();
                     }
                 }
                 else

@@ -39,24 +39,24 @@ namespace SecureDrive.Droid
                     if (page.GetType() == typeof(DeletePage))
                     {
                         DeletePage typedPage = page as DeletePage;
-                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext as Context);
+                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext);
 
                         alert.SetMessage(typedPage.TestoSubHeader);
                         alert.SetTitle(typedPage.TestoHeader);
 
                         alert.SetNegativeButton(typedPage.Annulla.Text, (sender, args) =>
                         {
-                            (page as DeletePage).OnAnnulla(sender, args);
+                            typedPage.OnAnnulla(sender, args);
                         });
                         // A non-empty ListFile means a multi-file delete; otherwise a single item
                         // is deleted.
                         alert.SetPositiveButton(typedPage.Delete.Text, (sender, args) =>
                         {
                             // Messo ListFile perchè così non cancella al caricamento (su iOS è tutto spurtrottutto)
-                            if((page as DeletePage).ListFile != null && (page as DeletePage).ListFile.Count > 0)
-                                (page as DeletePage).OnDeleteFiles(sender, args);
+                            if(typedPage.ListFile != null && typedPage.ListFile.Count > 0)
+                                typedPage.OnDeleteFiles(sender, args);
                             else
-                                (page as DeletePage).OnDelete(sender, args);
+                                typedPage.OnDelete(sender, args);
                         });
 
                         alert.Show();
@@ -69,7 +69,7 @@ namespace SecureDrive.Droid
 					{
                         RenamePage typedPage = page as RenamePage;
 
-                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext as Context);
+                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext);
                         Android.Views.View promptView = Helpers.GetLayoutInflater(Alert_Android.CurrentContext).Inflate(Resource.Layout.Rename, null);
 
                         EditText editText = promptView.FindViewById<EditText>(Resource.Id.nameRename);
@@ -117,7 +117,7 @@ namespace SecureDrive.Droid
                     {
                         NewFolderPage typedPage = page as NewFolderPage;
 
-                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext as Context);
+                        Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(Alert_Android.CurrentContext);
                         // Uses the same Rename layout as the rename dialog, with the page
                         // placeholder as the hint.
                         Android.Views.View promptView = Helpers.GetLayoutInflater(Alert_Android.CurrentContext).Inflate(Resource.Layout.Rename, null);
@@ -200,7 +200,7 @@ namespace SecureDrive.Droid
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         // Showing a dialog on a finishing activity would throw, so it is skipped.
-                        if (!((Activity)Alert_Android.CurrentContext).IsFinishing)
+                        if (!Alert_Android.CurrentContext.IsFinishing)
                         {
                             // An earlier dialog for this context (a second load started before the
                             // first ended) is dismissed before it is replaced, or nothing would close it.
@@ -222,9 +222,7 @@ namespace SecureDrive.Droid
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                // Casts the current context to Activity, so a context that is not an Activity
-                // throws here.
-                if (!((Activity)Alert_Android.CurrentContext).IsFinishing)
+                if (!Alert_Android.CurrentContext.IsFinishing)
                 {
                     try
                     {

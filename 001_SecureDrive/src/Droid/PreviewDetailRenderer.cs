@@ -73,8 +73,6 @@ namespace SecureDrive.Droid
             ImageView footerSpazio = view.FindViewById<ImageView>(Resource.Id.footerGiu);
             TextView detailNotAvailable = view.FindViewById<TextView>(Resource.Id.detail_not_available);
             Android.Widget.RelativeLayout bodyDettaglio = view.FindViewById<Android.Widget.RelativeLayout>(Resource.Id.bodyDettaglio);
-            // Built here and unused on this path; SavePdf is the only method that takes an intent.
-            Intent intent = new Intent(Intent.ActionView);
             TextView labelDetail = view.FindViewById<TextView>(Resource.Id.labelDetail);
             ImageView iconDetail = view.FindViewById<ImageView>(Resource.Id.iconDetail);
             Android.Widget.ProgressBar progressBar = view.FindViewById<Android.Widget.ProgressBar>(Resource.Id.progressBarRemove);

@@ -36,9 +36,7 @@ namespace SecureDrive.Droid
             }
 
             // Create the connection  
-            var conn = new SQLite.SQLiteConnection(path, true);
-            // Return the database connection 
-            return conn;
+            return new SQLite.SQLiteConnection(path, true);
         }
 
 

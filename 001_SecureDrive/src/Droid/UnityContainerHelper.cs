@@ -26,8 +26,8 @@ namespace SecureDrive.Droid
 				container.RegisterType<IBLManager, BLManager>();
 
 				// Resolving the manager here is what sets BLManager.Instance, checked below.
-				var obj_ApiManager = container.Resolve<IBLManager>();
-				if (obj_ApiManager == null)
+				var obj_BLManager = container.Resolve<IBLManager>();
+				if (obj_BLManager == null)
 				{
 					throw new Exception();
 				}
